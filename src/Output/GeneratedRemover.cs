@@ -1,0 +1,29 @@
+using System;
+using System.Runtime.CompilerServices;
+using JetBrains.MelbeTra.PsiGen.Generator;
+using JetBrains.MelbeTra.PsiGen.Grammar;
+using NVelocity;
+
+namespace JetBrains.MelbeTra.PsiGen.Output
+{
+	public class GeneratedRemover : GeneratedWriteMethodBase
+	{
+		/// <summary>
+		/// Reuses the getter's grammar path and source line, and prefixes the name with "Remove".
+		/// </summary>
+		public GeneratedRemover(Nonterminal startNonterminal, string name, Tuple<INamedValueType, bool> returnType, GeneratedMethod getter) 
+			: base(startNonterminal, "Remove" + name, returnType, getter.GrammarPath, getter.SourceLine)
+		{
+		}
+
+		public override string Generate(CodeWriter writer)
+		{
+			VelocityContext context = GetContextForPrototype();
+			return writer.ExpandTemplateToString("Remover", context);
+		}
+
+		public override bool IsSemantic() => true;
+
+		public override string GeneratePrototype(CodeWriter writer) => writer.ExpandTemplateToString("RemoverPrototype", GetContextForPrototype());
+	}
+}
