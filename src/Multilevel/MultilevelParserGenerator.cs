@@ -92,7 +92,7 @@ namespace JetBrains.MelbeTra.PsiGen.Multilevel
         // Passes the entry's own parameter names through unchanged to the level call.
         foreach (var parameter in parameters)
           paramList.Add(parameter.GetName());
-        var rule = new NonterminalRule(MultilevelParserGenerator.myNonterminal, parameters: paramList.ToArray());
+        var rule = new NonterminalRule(MultilevelParserGenerator.myNonterminal, null, paramList.ToArray(), null, new string[0], null);
         rule.SetSkipInTree(true);
         return rule.GenerateParser(
           new MyDelegatingGeneratorHelper(helper, this, levelParsingFunctionName), printer);

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using JetBrains.MelbeTra.PsiGen.Generator;
-using JetBrains.MelbeTra.PsiGen.Grammar;
 using NVelocity;
 
 namespace JetBrains.MelbeTra.PsiGen.Output

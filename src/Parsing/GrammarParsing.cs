@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using antlr;
 using JetBrains.Annotations;
-using JetBrains.MelbeTra.PsiGen.Diagnostics;
+using static JetBrains.MelbeTra.PsiGen.Diagnostics;
 using JetBrains.MelbeTra.PsiGen.Rules;
 
 namespace JetBrains.MelbeTra.PsiGen.Parsing

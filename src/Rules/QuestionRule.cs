@@ -5,7 +5,6 @@ using System.Text;
 using JetBrains.MelbeTra.PsiGen.Data;
 using JetBrains.MelbeTra.PsiGen.Generator;
 using JetBrains.MelbeTra.PsiGen.Util;
-using JetBrains.MelbeTra.PsiGen.Diagnostics;
 using NVelocity;
 
 namespace JetBrains.MelbeTra.PsiGen.Rules

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using JetBrains.MelbeTra.PsiGen.Data;
-using JetBrains.MelbeTra.PsiGen.Diagnostics;
 using JetBrains.MelbeTra.PsiGen.Generator;
 
 namespace JetBrains.MelbeTra.PsiGen.Rules
@@ -61,7 +60,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
       return visitor.VisitRoledRule(this);
     }
 
-    public override void ValidateParser(Diagnostics.Diagnostics diagnostics)
+    public override void ValidateParser(Diagnostics diagnostics)
     {
       base.ValidateParser(diagnostics);
       if (Role != null)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using JetBrains.MelbeTra.PsiGen.Data;
-using JetBrains.MelbeTra.PsiGen.Diagnostics;
 using JetBrains.MelbeTra.PsiGen.Generator;
 using NVelocity;
 
@@ -375,7 +374,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
 
     public Nonterminal Owner { protected get; set; }
 
-    public virtual void ValidatePsi(Diagnostics.Diagnostics diagnostics)
+    public virtual void ValidatePsi(Diagnostics diagnostics)
     {
       foreach (Rule subRule in SubRules)
       {
@@ -383,7 +382,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
       }
     }
 
-    public virtual void ValidateParser(Diagnostics.Diagnostics diagnostics)
+    public virtual void ValidateParser(Diagnostics diagnostics)
     {
       foreach (Rule subRule in SubRules)
       {

@@ -1,4 +1,3 @@
-using JetBrains.MelbeTra.PsiGen.Dom;
 using JetBrains.MelbeTra.PsiGen.Util;
 
 namespace JetBrains.MelbeTra.PsiGen.Rules

@@ -61,7 +61,7 @@ namespace JetBrains.MelbeTra.PsiGen.Util
     /// Both arrays must be non-null. Elements go through object.Equals, so two null elements
     /// compare equal.
     /// </summary>
-    public static bool ArrayEquals<T>(T[] x, T[] y)
+    public static bool ArrayEquals<T>(this T[] x, T[] y)
     {
       if (x.Length != y.Length)
         return false;
@@ -80,7 +80,7 @@ namespace JetBrains.MelbeTra.PsiGen.Util
     /// <summary>
     /// Throws on null or empty input because the first character is read unconditionally.
     /// </summary>
-    public static string FirstUpper(string name)
+    public static string FirstUpper(this string name)
     {
       return char.ToUpper(name[0]) + name.Substring(1);
     }
