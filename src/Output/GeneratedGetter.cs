@@ -1,17 +1,55 @@
 using System;
 using JetBrains.MelbeTra.PsiGen.Generator;
+using NVelocity;
 
 namespace JetBrains.MelbeTra.PsiGen.Output
 {
+	/// <summary>
+	/// The getter of a role: a one-step path from the owner through the role's constant name. It is
+	/// semantic when its return type is, so the "Node" companion of a semantic getter, built from
+	/// the same role with the source type, is not.
+	/// </summary>
 	public class GeneratedGetter : GeneratedMethod
 	{
+		private readonly bool myIsSemantic;
+		private readonly Role myRole;
+
 		public GeneratedGetter(Nonterminal owner, string getterName, Tuple<INamedValueType, bool> returnType, Role role)
-			: base(owner, getterName, returnType)
+			: base(owner, getterName, returnType, role.SourceLine)
 		{
+			myRole = role;
+			myIsSemantic = returnType.Item1.IsSemantic();
+			GrammarPath = new Grammar.Path(new Grammar.PathElem(owner, role.ConstantName));
 		}
 
-		public override string Generate(CodeWriter writer) => throw new NotImplementedException();
-		public override bool IsSemantic() => throw new NotImplementedException();
-		public override Grammar.Path GrammarPath => throw new NotImplementedException();
+		/// <summary>
+		/// A collection getter also gets its enumerable variant. Only the getter named by the role
+		/// uses the role's cache, whose field has that getter's type.
+		/// </summary>
+		public override string Generate(CodeWriter writer)
+		{
+			VelocityContext context = GetContextForPrototype();
+			context.Put("body", GenerateGetterBody(writer, false));
+			bool cached = myRole.GetNamedParameter(Role.CACHED_PARAMETER) != null && GetName() == myRole.GetterName;
+			context.Put("cached", cached ? "yes" : "");
+			context.Put("cachename", myRole.GetCacheName());
+			string result = writer.ExpandTemplateToString("Getter", context);
+			if (IsMultiple())
+			{
+				VelocityContext enumerableContext = GetContextForPrototypeEnumerable();
+				enumerableContext.Put("body", GenerateGetterBody(writer, true));
+				enumerableContext.Put("cached", "");
+				result = result + "\n" + writer.ExpandTemplateToString("Getter", enumerableContext);
+			}
+			return result;
+		}
+
+		public override string GeneratePrototype(CodeWriter writer) => writer.ExpandTemplateToString("GetterPrototype", GetContextForPrototype());
+
+		public override string GeneratePrototypeEnumerable(CodeWriter writer) => IsMultiple() ? writer.ExpandTemplateToString("GetterPrototype", GetContextForPrototypeEnumerable()) : "";
+
+		public override bool IsSemantic() => myIsSemantic;
+
+		public override Grammar.Path GrammarPath { get; }
 	}
 }
