@@ -2299,7 +2299,7 @@ namespace JetBrains.MelbeTra.PsiGen
           if (ProducesNavigationMethod(method)) {
             String singularName = method.GetSingularName();
             // The child role is taken only when the path is a single element. Longer paths leave
-            // it null.
+            // it null, and their methods get no map entry (a dictionary key cannot be null).
             String optChildRole = method.GrammarPath.PathElements.Count == 1
                                     ? method.GrammarPath.LastElement.ChildRole
                                     : null;
@@ -2313,24 +2313,27 @@ namespace JetBrains.MelbeTra.PsiGen
                   // The semantic pass uses Add, which throws on a repeated role. The source pass
                   // below uses the indexer, so a source method overwrites an entry the semantic
                   // pass wrote for the same role.
-                  myConstantNameToAdderAfterMap.Add(optChildRole,
-                                                    AddMethod(newSemanticMethods,
+                  GeneratedMethod adderAfter = AddMethod(newSemanticMethods,
                                                               new GeneratedAdderAfter(myOwner, singularName,
-                                                                                           singularType, method)));
-                  myConstantNameToAdderBeforeMap.Add(optChildRole,
-                                                     AddMethod(newSemanticMethods,
+                                                                                           singularType, method));
+                  GeneratedMethod adderBefore = AddMethod(newSemanticMethods,
                                                                new GeneratedAdderBefore(myOwner, singularName,
-                                                                                             singularType, method)));
-                  myConstantNameToRemoverMap.Add(optChildRole,
-                                                 AddMethod(newSemanticMethods,
-                                                           new GeneratedRemover(myOwner, singularName, singularType, method)));
+                                                                                             singularType, method));
+                  GeneratedMethod remover = AddMethod(newSemanticMethods,
+                                                           new GeneratedRemover(myOwner, singularName, singularType, method));
+                  if (optChildRole != null) {
+                    myConstantNameToAdderAfterMap.Add(optChildRole, adderAfter);
+                    myConstantNameToAdderBeforeMap.Add(optChildRole, adderBefore);
+                    myConstantNameToRemoverMap.Add(optChildRole, remover);
+                  }
               }
             }
             else {
-              myConstantNameToSetterMap.Add(optChildRole,
-                                            AddMethod(newSemanticMethods,
+              GeneratedMethod setter = AddMethod(newSemanticMethods,
                                                       new GeneratedSetter(myOwner, singularName,
-                                                                               method.GetReturnType(), method)));
+                                                                               method.GetReturnType(), method));
+              if (optChildRole != null)
+                myConstantNameToSetterMap.Add(optChildRole, setter);
             }
           }
         }
