@@ -67,6 +67,7 @@ expr : NUMBER<NUM, Number> ;
       Assert.Equal("ValueNode", Names(decl.SourceInterface.GetMethods()));
       Assert.Same(decl.SemanticInterface.GetMethods().Single(m => m.GetName() == "Value"), decl.StubClass.GetMethod("Value"));
     }
+
     private const string Implementers = @"
 file : item<ITEM, Items>* ;
 interface item : decl | use ;
@@ -89,6 +90,7 @@ other : STRING<STR, Text> ;
       Assert.Equal(itemSource, Typed(item.SourceInterface.GetMethods()));
       Assert.Equal(itemNodeNavigator, Typed(item.NodeNavigatorClass.GetMethods()));
     }
+
     /// <summary>
     /// Two roles with one getter name make one getter of their common type; a getter declared in
     /// extras keeps its name against a role getter. Either way the stub holds the very method its
@@ -105,6 +107,7 @@ other : STRING<STR, Text> ;
       foreach (GeneratedMethod method in info.StubClass.GetMethods())
         Assert.Same(method, info.SourceInterface.GetMethods().Single(m => m.GetName() == method.GetName()));
     }
+
     /// <summary>
     /// An extras getter: climbing only (bottom-up) gives no navigation method and no write
     /// methods; returnType names a nonterminal or is taken as it stands; interface = "semantic"
