@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using antlr;
@@ -99,7 +100,7 @@ namespace JetBrains.MelbeTra.PsiGen {
         }
         else if (c == '/' && Peek(1) == '*') {
           int line = myLine, column = myColumn;
-          var end = myText.IndexOf("*/", myPos + 2, System.StringComparison.Ordinal);
+          var end = myText.IndexOf("*/", myPos + 2, StringComparison.Ordinal);
           if (end < 0)
             throw Error(line, column, "comment is not closed");
           Advance(end + 2 - myPos);
