@@ -424,18 +424,15 @@ namespace NVelocity
           text.Append(content[myPos++]);
           continue;
         }
-        if (text.Length > 0)
-          items.Add(text.ToString());
+        items.Add(text.ToString());
         text.Clear();
         items.Add(item);
       }
-      if (text.Length > 0)
-        items.Add(text.ToString());
+      items.Add(text.ToString());
 
       var directiveOnly = (hasComment || items.Exists(item => item is Action))
                           && items.TrueForAll(item => item is Action || item is string s && s.Trim().Length == 0);
-      if (!directiveOnly)
-        items.Add(newline);
+      items.Add(newline);
       foreach (var item in items)
       {
         if (item is Action directive)
