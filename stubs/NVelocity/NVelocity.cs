@@ -198,17 +198,17 @@ namespace NVelocity
 
   internal class IfNode : BlockNode
   {
-    private readonly List<Tuple<Expression, List<Node>>> myBranches = new List<Tuple<Expression, List<Node>>>();
+    private readonly List<Tuple<Func<Scope, object>, List<Node>>> myBranches = new List<Tuple<Func<Scope, object>, List<Node>>>();
     public List<Node> Else;
 
-    public IfNode(Expression condition, int line) : base("#if", line)
+    public IfNode(Func<Scope, object> condition, int line) : base("#if", line)
     {
       AddBranch(condition);
     }
 
     public override List<Node> Body => Else ?? myBranches[myBranches.Count - 1].Item2;
 
-    public void AddBranch(Expression condition)
+    public void AddBranch(Func<Scope, object> condition)
     {
       myBranches.Add(Tuple.Create(condition, new List<Node>()));
     }
@@ -217,7 +217,7 @@ namespace NVelocity
     {
       foreach (var branch in myBranches)
       {
-        if (Expression.IsTrue(branch.Item1.Evaluate(scope)))
+        if (IsTrue(branch.Item1(scope)))
         {
           RenderAll(branch.Item2, scope, writer);
           return;
@@ -225,6 +225,21 @@ namespace NVelocity
       }
       if (Else != null)
         RenderAll(Else, scope, writer);
+    }
+
+    /// <summary>Null is false, a bool is its value, anything else is true.</summary>
+    public static bool IsTrue(object value)
+    {
+      return value is bool b ? b : value != null;
+    }
+
+    /// <summary>By string form; a bool on either side makes the comparison case-insensitive.</summary>
+    public static bool AreEqual(object left, object right)
+    {
+      if (left == null || right == null)
+        return left == null && right == null;
+      return string.Equals(left.ToString(), right.ToString(),
+        left is bool || right is bool ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
     }
   }
 
@@ -257,107 +272,6 @@ namespace NVelocity
         restoreCount();
         restoreVariable();
       }
-    }
-  }
-
-  internal abstract class Expression
-  {
-    public abstract object Evaluate(Scope scope);
-
-    /// <summary>Null is false, a bool is its value, anything else is true.</summary>
-    public static bool IsTrue(object value)
-    {
-      return value is bool b ? b : value != null;
-    }
-  }
-
-  internal class ConstantExpression : Expression
-  {
-    private readonly object myValue;
-
-    public ConstantExpression(object value)
-    {
-      myValue = value;
-    }
-
-    public override object Evaluate(Scope scope)
-    {
-      return myValue;
-    }
-  }
-
-  internal class ReferenceExpression : Expression
-  {
-    private readonly Reference myReference;
-
-    public ReferenceExpression(Reference reference)
-    {
-      myReference = reference;
-    }
-
-    public override object Evaluate(Scope scope)
-    {
-      return myReference.Evaluate(scope);
-    }
-  }
-
-  internal class NotExpression : Expression
-  {
-    private readonly Expression myOperand;
-
-    public NotExpression(Expression operand)
-    {
-      myOperand = operand;
-    }
-
-    public override object Evaluate(Scope scope)
-    {
-      return !IsTrue(myOperand.Evaluate(scope));
-    }
-  }
-
-  internal class AndExpression : Expression
-  {
-    private readonly Expression myLeft;
-    private readonly Expression myRight;
-
-    public AndExpression(Expression left, Expression right)
-    {
-      myLeft = left;
-      myRight = right;
-    }
-
-    public override object Evaluate(Scope scope)
-    {
-      return IsTrue(myLeft.Evaluate(scope)) && IsTrue(myRight.Evaluate(scope));
-    }
-  }
-
-  /// <summary>== or != by string form; a bool on either side makes the comparison case-insensitive.</summary>
-  internal class EqualsExpression : Expression
-  {
-    private readonly Expression myLeft;
-    private readonly Expression myRight;
-    private readonly bool myNegated;
-
-    public EqualsExpression(Expression left, Expression right, bool negated)
-    {
-      myLeft = left;
-      myRight = right;
-      myNegated = negated;
-    }
-
-    public override object Evaluate(Scope scope)
-    {
-      var left = myLeft.Evaluate(scope);
-      var right = myRight.Evaluate(scope);
-      bool equal;
-      if (left == null || right == null)
-        equal = left == null && right == null;
-      else
-        equal = string.Equals(left.ToString(), right.ToString(),
-          left is bool || right is bool ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
-      return equal != myNegated;
     }
   }
 
@@ -541,7 +455,7 @@ namespace NVelocity
 
     // condition := '(' and ')'; and := unary ('&&' unary)*; unary := '!' unary | operand [('=='|'!=') operand];
     // operand := '(' and ')' | reference | "string" | integer | true | false
-    private Expression ParseCondition()
+    private Func<Scope, object> ParseCondition()
     {
       Expect("(");
       var condition = ParseAnd();
@@ -549,23 +463,26 @@ namespace NVelocity
       return condition;
     }
 
-    private Expression ParseAnd()
+    private Func<Scope, object> ParseAnd()
     {
       var result = ParseUnary();
       while (SkipSpaces() && At("&&"))
       {
         myPos += 2;
-        result = new AndExpression(result, ParseUnary());
+        var left = result;
+        var right = ParseUnary();
+        result = scope => IfNode.IsTrue(left(scope)) && IfNode.IsTrue(right(scope));
       }
       return result;
     }
 
-    private Expression ParseUnary()
+    private Func<Scope, object> ParseUnary()
     {
       if (SkipSpaces() && At("!") && !At("!="))
       {
         myPos++;
-        return new NotExpression(ParseUnary());
+        var operand = ParseUnary();
+        return scope => !IfNode.IsTrue(operand(scope));
       }
       var left = ParseOperand();
       SkipSpaces();
@@ -573,10 +490,11 @@ namespace NVelocity
         return left;
       var negated = At("!=");
       myPos += 2;
-      return new EqualsExpression(left, ParseOperand(), negated);
+      var right = ParseOperand();
+      return scope => IfNode.AreEqual(left(scope), right(scope)) != negated;
     }
 
-    private Expression ParseOperand()
+    private Func<Scope, object> ParseOperand()
     {
       SkipSpaces();
       var c = CharAt(myPos);
@@ -587,7 +505,7 @@ namespace NVelocity
         var reference = TryReference();
         if (reference == null)
           throw Error("bad reference in condition");
-        return new ReferenceExpression(reference.Reference);
+        return reference.Reference.Evaluate;
       }
       if (c == '"')
       {
@@ -596,18 +514,22 @@ namespace NVelocity
           throw Error("unterminated string in condition");
         var value = myLineText.Substring(myPos + 1, end - myPos - 1);
         myPos = end + 1;
-        return new ConstantExpression(value);
+        return scope => value;
       }
       var start = myPos;
       if (char.IsDigit(c))
       {
         while (char.IsDigit(CharAt(myPos)))
           myPos++;
-        return new ConstantExpression(int.Parse(myLineText.Substring(start, myPos - start)));
+        var number = int.Parse(myLineText.Substring(start, myPos - start));
+        return scope => number;
       }
       var word = ReadIdentifier(ref myPos);
       if (word == "true" || word == "false")
-        return new ConstantExpression(word == "true");
+      {
+        var value = word == "true";
+        return scope => value;
+      }
       myPos = start;
       throw Error("unexpected " + Rest() + " in condition");
     }
