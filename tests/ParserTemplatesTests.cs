@@ -1,0 +1,155 @@
+using System;
+using System.IO;
+using System.Linq;
+using JetBrains.MelbeTra.PsiGen;
+using JetBrains.MelbeTra.PsiGen.Generator;
+using JetBrains.MelbeTra.PsiGen.Parsing;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using Xunit;
+
+namespace PsiGen.Tests
+{
+  /// <summary>The parser file, TokenBitsets and ErrorMessages, generated from the parser templates.</summary>
+  public class ParserTemplatesTests
+  {
+    private static string ExampleGrammar()
+    {
+      var dir = AppContext.BaseDirectory;
+      while (!File.Exists(Path.Combine(dir, "PsiGen.sln")))
+        dir = Path.GetDirectoryName(dir);
+      return Path.Combine(dir, "examples", "Mini.psi");
+    }
+
+    private static SyntaxTree ParseAsCSharp(string file)
+    {
+      var tree = CSharpSyntaxTree.ParseText(File.ReadAllText(file), path: file);
+      Assert.Empty(tree.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error).Select(d => d.ToString()));
+      return tree;
+    }
+
+    [Fact]
+    public void ExampleGrammarGivesParserTokenBitsetsAndErrorMessagesThatParseAsCSharp()
+    {
+      var dir = ProgramRunner.NewFolder();
+      var (exitCode, _, stderr) = ProgramRunner.Run(dir, "-s", "out", ExampleGrammar());
+      Assert.True(exitCode == 0, stderr);
+
+      var parsing = Path.Combine(dir, "out", "Parsing");
+      var methods = ParseAsCSharp(Path.Combine(parsing, "MiniParser.cs")).GetRoot().DescendantNodes()
+        .OfType<MethodDeclarationSyntax>().Select(m => m.Identifier.Text).ToList();
+      string[] expected =
+      {
+        "ParseMiniFile", "ParseStatement", "ParseDeclarationStatement", "ParseFunctionDeclaration",
+        "ParseParameterList", "ParseParameterDeclaration", "ParseVariableDeclaration", "ParseTypeReference",
+        "ParseBlock", "HandleErrorInBlock", "ParseIfStatement", "ParseWhileStatement", "ParseReturnStatement",
+        "ParseExpressionStatement", "ParseExpression", "ParseExpressionAssignment", "ParseExpressionAdditive",
+        "ParseExpressionMultiplicative", "ParseExpressionSimple", "ParseAssignmentExpression",
+        "ParseAdditiveExpression", "ParseMultiplicativeExpression", "ParseLiteralExpression",
+        "ParseReferenceExpression", "ParseParenthesizedExpression"
+      };
+      Assert.Empty(expected.Except(methods));
+
+      Assert.Contains("class TokenBitsets", File.ReadAllText(Path.Combine(parsing, "TokenBitsets.cs")));
+      Assert.Contains("GetErrorMessage0()", File.ReadAllText(Path.Combine(parsing, "ErrorMessages.cs")));
+      foreach (var file in Directory.GetFiles(Path.Combine(dir, "out"), "*.cs", SearchOption.AllDirectories))
+        ParseAsCSharp(file);
+    }
+
+    /// <summary>Grammar features Mini.psi does not use, each reaching its own templates.</summary>
+    [Theory]
+    [InlineData("a : X b Y ; errorhandling b options { parsingContext; preCheckExpected; } : Z W ;", "HandlePreCheckErrorInB(result, error);")]
+    [InlineData("a : X`Keyword Y ;", "private partial bool ExpectKeyword();")]
+    [InlineData("a : b`Custom | Y ; b : X ;", "private partial bool LookaheadCustom();")]
+    [InlineData("a : (X Y)?? Z ;", "Rollback(rollbackMark);")]
+    [InlineData("a : #x:X? errorIfNonNull[x : \"no x here\"] Y ;", "CreateErrorElement(\"no x here\")")]
+    [InlineData("a : #q:X b[q] ; b [X p] : &p? Y ;", "if (p != null)")]
+    [InlineData("a : b ; b options { customParseFunction; } : X ;", "protected JetBrains.MelbeTra.Psi.ExtensionsAPI.Tree.TreeElement ParseBInternal()")]
+    [InlineData("a : b ; b options { noInternalParseFunction; } : X ;", "=> throw new System.InvalidOperationException();")]
+    [InlineData("options { propagateExpectedTokenTypes; } a : (A | B | C | D | E | F) ;", "new UnexpectedToken(ErrorMessages.GetErrorMessage0(), TokenBitsets.TokenBitset_")]
+    public void GrammarFeaturesGiveParsersThatParseAsCSharp(string rules, string expected)
+    {
+      var dir = ProgramRunner.NewFolder();
+      var options = "options { parserClassName = \"P\"; parserPackage = \"Test.Parsing\"; parserTargetSubdir = \"Parsing\"; "
+                    + "tokenTypeClassName = \"T\"; psiStubsPackageName = \"Test.Tree\"; psiInterfacePackageName = \"Test.Tree\"; ";
+      File.WriteAllText(Path.Combine(dir, "test.psi"),
+        rules.StartsWith("options {") ? options + rules.Substring("options {".Length) : options + "} " + rules);
+      ProgramRunner.Run(dir, "-s", "out", "test.psi");
+
+      var file = Path.Combine(dir, "out", "Parsing", "P.cs");
+      ParseAsCSharp(file);
+      Assert.Contains(expected, File.ReadAllText(file));
+    }
+  }
+
+  /// <summary>
+  /// TestGeneratorHelper is an IGeneratorHelper: it goes where Grammar.GenerateParser passes its own
+  /// helper, into Nonterminal.GenerateParser, and writes pseudo-code in place of the token checks,
+  /// matches and errors. TestPrinter is the text sink under the CodeWriter.
+  /// </summary>
+  [Collection("Program")]
+  public class TestGeneratorHelperTests
+  {
+    [Fact]
+    public void TestGeneratorHelperWritesReadablePseudoCodeThroughTestPrinter()
+    {
+      Program.ErrorWriter = Console.Error;
+      Program.CommandLineArgs = CommandLineArgs.Parse(new[] { "-s", "out", "test.psi" });
+      EnvironmentNames.ResetValues();
+      ParserGen.Init();
+      var grammar = GrammarParsing.Parse("options { psiStubsPackageName = \"Tree\"; } term : NUMBER | NAME ;");
+      Assert.True(grammar.ValidateParser());
+
+      var printer = new TestPrinter();
+      var writer = TargetLanguage.CreateCodeWriter(printer);
+      writer.WriteLine(grammar.GetNonterminals().Single().GenerateParser(TestGeneratorHelper.INSTANCE, writer));
+
+      Assert.Equal(
+        """
+        public JetBrains.MelbeTra.Psi.ExtensionsAPI.Tree.TreeElement ParseTerm()
+        {
+          TokenNodeType tokenType;
+          CompositeElement result = null;
+          TreeElement tempParsingResult = null;
+          try
+          {
+            result = CreateElement(Tree.ElementType.TERM);
+            lookahead = getTokenType;
+            if (lookahead == "NUMBER")
+            {
+              advance(NUMBER);
+
+              result.AppendChild(tempParsingResult);
+            }
+            else if (lookahead == "NAME")
+            {
+              advance(NAME);
+
+              result.AppendChild(tempParsingResult);
+            }
+            else
+            {
+              throw new SyntaxError(NAME NUMBER);
+            }
+
+          }
+          catch (SyntaxError e)
+          {
+            if (result != null)
+            {
+              if (e.ParsingResult != null)
+              result.AppendChild(e.ParsingResult);
+              e.ParsingResult = result;
+            }
+
+            throw;
+          }
+          return result;
+        }
+
+
+        """, printer.ToString());
+    }
+  }
+}
