@@ -116,10 +116,8 @@ namespace JetBrains.MelbeTra.PsiGen.Output
                 context.Put("type", Owner.GetReturnType().Item1.GetGeneratedText());
                 context.Put("eltype", symbol.GetQualifiedElementType());
                 var allExtendingLeaves = new HashSet<Symbol>();
-                // This fills a temporary list made by ToList, so allExtendingLeaves stays empty
-                // for nonterminals.
                 if (symbol is Nonterminal)
-                    ((Nonterminal) symbol).GetAllExtendingLeaves(allExtendingLeaves.ToList());
+                    ((Nonterminal) symbol).GetAllExtendingLeaves(allExtendingLeaves);
                 else
                     allExtendingLeaves.Add(symbol);
                 context.Put("lookahead", Rule.GeneratePsiLookahead(Owner.StartNonterminal.Grammar, allExtendingLeaves, Context.GetCodeWriter(), true));

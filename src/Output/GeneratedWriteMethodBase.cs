@@ -263,7 +263,7 @@ namespace JetBrains.MelbeTra.PsiGen.Output
         // The element body is visited twice, before and after the separator, so any state change
         // from the first visit affects the second.
         context.Put("subrule1", subrule.Accept(this));
-        context.Put("lookahead", Rule.GeneratePsiLookahead(r.GetSeparator(), Context.GetCodeWriter(), false));
+        context.Put("lookahead", Rule.GeneratePsiLookahead(r.GetSeparator(), Context.GetCodeWriter(), true));
         context.Put("seprule", r.GetSeparatorRule().Accept(this));
         context.Put("subrule2", subrule.Accept(this));
         return Context.GetCodeWriter().ExpandTemplateToString("ListRule.GetChildRole", context);
