@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Xunit;
+
+namespace PsiGen.Tests
+{
+  /// <summary>
+  /// Whole runs of the built program, as a child process, on examples/Mini.psi and on text edits
+  /// of it.
+  /// </summary>
+  public class WholeRunTests
+  {
+    private static readonly string ourExample = File.ReadAllText(FindExample());
+
+    private static string FindExample()
+    {
+      var dir = new DirectoryInfo(AppContext.BaseDirectory);
+      while (!File.Exists(Path.Combine(dir.FullName, "examples", "Mini.psi")))
+        dir = dir.Parent!;
+      return Path.Combine(dir.FullName, "examples", "Mini.psi");
+    }
+
+    private static string WithOptions(string options) => ourExample.Replace("options {", "options {\n" + options);
+
+    /// <summary>Writes the grammar into a new folder; the output root is its subfolder "out".</summary>
+    private static string NewGrammarFolder(string grammar)
+    {
+      var folder = ProgramRunner.NewFolder();
+      File.WriteAllText(Path.Combine(folder, "Mini.psi"), grammar);
+      return folder;
+    }
+
+    private static (int ExitCode, string Out, string Err) Run(string folder) =>
+      ProgramRunner.Run(folder, "-s", Path.Combine(folder, "out"), "Mini.psi");
+
+    private static string[] OutputFiles(string folder) =>
+      Directory.GetFiles(Path.Combine(folder, "out"), "*", SearchOption.AllDirectories);
+
+    private static void AssertParses(string file)
+    {
+      var errors = CSharpSyntaxTree.ParseText(File.ReadAllText(file)).GetDiagnostics()
+        .Where(d => d.Severity == DiagnosticSeverity.Error);
+      Assert.True(!errors.Any(), file + ": " + string.Join("; ", errors));
+    }
+
+    [Fact]
+    public void ExampleGrammarGeneratesParsableFilesThenSkipsThemAllAndDeletesAStrayFile()
+    {
+      var folder = NewGrammarFolder(ourExample);
+
+      var first = Run(folder);
+      Assert.True(first.ExitCode == 0, first.Err);
+      var files = OutputFiles(folder);
+      Assert.Contains($"Generated {files.Length} files", first.Out);
+      Assert.Contains("Skipped generation of 0 files", first.Out);
+      Assert.Contains("Deleted 0 obsolete files", first.Out);
+      foreach (var file in files)
+        AssertParses(file);
+      foreach (var suffix in new[] { "", "`1", "`2" })
+        Assert.Contains(Path.Combine(folder, "out", "Tree", "MiniTreeVisitor" + suffix + ".cs"), files);
+
+      var old = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+      foreach (var file in files)
+        File.SetLastWriteTimeUtc(file, old);
+      var second = Run(folder);
+      Assert.True(second.ExitCode == 0, second.Err);
+      Assert.Contains("Generated 0 files", second.Out);
+      Assert.Contains($"Skipped generation of {files.Length} files", second.Out);
+      Assert.All(files, file => Assert.Equal(old, File.GetLastWriteTimeUtc(file)));
+
+      var stray = Path.Combine(folder, "out", "Tree", "Stray.cs");
+      File.WriteAllText(stray, "class Stray {}");
+      var third = Run(folder);
+      Assert.Contains("Deleted 1 obsolete files", third.Out);
+      Assert.False(File.Exists(stray));
+    }
+
+    [Fact]
+    public void OptionsSuppressVisitorsAndAddSemanticVisitorsAndTests()
+    {
+      var folder = NewGrammarFolder(WithOptions(
+        "suppressVisitor;\nsemanticVisitorClassName = \"MiniSemanticVisitor\";\ntestTargetSubdir = \"Tests\";\n"));
+
+      var (exitCode, _, err) = Run(folder);
+      Assert.True(exitCode == 0, err);
+      var files = OutputFiles(folder);
+      Assert.DoesNotContain(files, file => Path.GetFileName(file).StartsWith("MiniTreeVisitor"));
+      var tree = Path.Combine(folder, "out", "Tree");
+      var semantic = new[] { "MiniSemanticVisitor.cs", "MiniSemanticVisitor`2.cs" }.Select(name => Path.Combine(tree, name));
+      var test = Path.Combine(folder, "out", "Tests", "PsiGeneratedTest.cs");
+      foreach (var file in semantic.Append(test))
+      {
+        Assert.Contains(file, files);
+        AssertParses(file);
+      }
+      Assert.Contains("class PsiGeneratedTest", File.ReadAllText(test));
+    }
+  }
+}
