@@ -23,7 +23,13 @@ namespace PsiGen.Tests
       return Path.Combine(dir.FullName, "examples", "Mini.psi");
     }
 
-    private static string WithOptions(string options) => ourExample.Replace("options {", "options {\n" + options);
+    /// <summary>Replaces the first occurrence of a text in the example grammar.</summary>
+    private static string Edit(string grammar, string text, string replacement)
+    {
+      var index = grammar.IndexOf(text, StringComparison.Ordinal);
+      Assert.True(index >= 0, text);
+      return grammar.Substring(0, index) + replacement + grammar.Substring(index + text.Length);
+    }
 
     /// <summary>Writes the grammar into a new folder; the output root is its subfolder "out".</summary>
     private static string NewGrammarFolder(string grammar)
@@ -81,8 +87,9 @@ namespace PsiGen.Tests
     [Fact]
     public void OptionsSuppressVisitorsAndAddSemanticVisitorsAndTests()
     {
-      var folder = NewGrammarFolder(WithOptions(
-        "suppressVisitor;\nsemanticVisitorClassName = \"MiniSemanticVisitor\";\ntestTargetSubdir = \"Tests\";\n"));
+      var grammar = Edit(ourExample, "options {",
+        "options {\nsuppressVisitor;\nsemanticVisitorClassName = \"MiniSemanticVisitor\";\ntestTargetSubdir = \"Tests\";\n");
+      var folder = NewGrammarFolder(Edit(grammar, "returnStatement :", "returnStatement options { hasSemanticInterface; } :"));
 
       var (exitCode, _, err) = Run(folder);
       Assert.True(exitCode == 0, err);
@@ -91,12 +98,11 @@ namespace PsiGen.Tests
       var tree = Path.Combine(folder, "out", "Tree");
       var semantic = new[] { "MiniSemanticVisitor.cs", "MiniSemanticVisitor`2.cs" }.Select(name => Path.Combine(tree, name));
       var test = Path.Combine(folder, "out", "Tests", "PsiGeneratedTest.cs");
+      foreach (var file in semantic)
+        Assert.Contains("VisitReturnStatement(", File.ReadAllText(file));
+      Assert.Contains("TestMiniFile(", File.ReadAllText(test));
       foreach (var file in semantic.Append(test))
-      {
-        Assert.Contains(file, files);
         AssertParses(file);
-      }
-      Assert.Contains("class PsiGeneratedTest", File.ReadAllText(test));
     }
   }
 }
