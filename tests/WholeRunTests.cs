@@ -104,5 +104,20 @@ namespace PsiGen.Tests
       foreach (var file in semantic.Append(test))
         AssertParses(file);
     }
+
+    [Fact]
+    public void GrammarWithWarningsButNoErrorsStillGeneratesAndPrintsEachWarning()
+    {
+      var grammar = ourExample.Replace("[declaredType, declaredName]", "[declaredType, undeclaredName]");
+      var folder = NewGrammarFolder(grammar);
+
+      var (exitCode, stdout, err) = Run(folder);
+      Assert.True(exitCode == 0, err);
+      foreach (var user in new[] { "functionDeclaration", "variableDeclaration" })
+        Assert.Contains("warning : Undefined rule argument undeclaredName in the usage of the nonterminal " + user, err);
+      Assert.Contains("2 warning(s)", err);
+      Assert.DoesNotContain("error", err);
+      Assert.Contains($"Generated {OutputFiles(folder).Length} files", stdout);
+    }
   }
 }
