@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Xunit;
@@ -65,8 +66,16 @@ namespace PsiGen.Tests
       Assert.Contains("Deleted 0 obsolete files", first.Out);
       foreach (var file in files)
         AssertParses(file);
+      // Each visitor declares the visit method the node classes' Accept methods call.
+      var calls = Regex.Matches(File.ReadAllText(Path.Combine(folder, "out", "Tree", "Impl", "Block.cs")), @"visitor\.(\w+)\(")
+        .Select(match => match.Groups[1].Value).ToList();
+      Assert.NotEmpty(calls);
       foreach (var suffix in new[] { "", "`1", "`2" })
-        Assert.Contains(Path.Combine(folder, "out", "Tree", "MiniTreeVisitor" + suffix + ".cs"), files);
+      {
+        var visitor = Path.Combine(folder, "out", "Tree", "MiniTreeVisitor" + suffix + ".cs");
+        Assert.Contains(visitor, files);
+        Assert.All(calls, call => Assert.Contains(" " + call + "(", File.ReadAllText(visitor)));
+      }
 
       var old = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
       foreach (var file in files)
