@@ -114,11 +114,12 @@ namespace PsiGen.Tests
         AssertParses(file);
     }
 
+    /// <summary>Also gives one node a custom visit method, which its default visit calls.</summary>
     [Fact]
     public void GrammarWithWarningsButNoErrorsStillGeneratesAndPrintsEachWarning()
     {
       var grammar = ourExample.Replace("[declaredType, declaredName]", "[declaredType, undeclaredName]");
-      var folder = NewGrammarFolder(grammar);
+      var folder = NewGrammarFolder(Edit(grammar, "returnStatement :", "returnStatement options { customVisit = \"VisitReturn\"; } :"));
 
       var (exitCode, stdout, err) = Run(folder);
       Assert.True(exitCode == 0, err);
@@ -127,6 +128,7 @@ namespace PsiGen.Tests
       Assert.Contains("2 warning(s)", err);
       Assert.DoesNotContain("error", err);
       Assert.Contains($"Generated {OutputFiles(folder).Length} files", stdout);
+      Assert.Contains("VisitReturn(returnStatementParam);", File.ReadAllText(Path.Combine(folder, "out", "Tree", "MiniTreeVisitor.cs")));
     }
   }
 }
