@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Xunit;
@@ -23,7 +24,13 @@ namespace PsiGen.Tests
       return Path.Combine(dir.FullName, "examples", "Mini.psi");
     }
 
-    private static string WithOptions(string options) => ourExample.Replace("options {", "options {\n" + options);
+    /// <summary>Replaces the first occurrence of a text in the example grammar.</summary>
+    private static string Edit(string grammar, string text, string replacement)
+    {
+      var index = grammar.IndexOf(text, StringComparison.Ordinal);
+      Assert.True(index >= 0, text);
+      return grammar.Substring(0, index) + replacement + grammar.Substring(index + text.Length);
+    }
 
     /// <summary>Writes the grammar into a new folder; the output root is its subfolder "out".</summary>
     private static string NewGrammarFolder(string grammar)
@@ -59,8 +66,16 @@ namespace PsiGen.Tests
       Assert.Contains("Deleted 0 obsolete files", first.Out);
       foreach (var file in files)
         AssertParses(file);
+      // Each visitor declares the visit method the node classes' Accept methods call.
+      var calls = Regex.Matches(File.ReadAllText(Path.Combine(folder, "out", "Tree", "Impl", "Block.cs")), @"visitor\.(\w+)\(")
+        .Select(match => match.Groups[1].Value).ToList();
+      Assert.NotEmpty(calls);
       foreach (var suffix in new[] { "", "`1", "`2" })
-        Assert.Contains(Path.Combine(folder, "out", "Tree", "MiniTreeVisitor" + suffix + ".cs"), files);
+      {
+        var visitor = Path.Combine(folder, "out", "Tree", "MiniTreeVisitor" + suffix + ".cs");
+        Assert.Contains(visitor, files);
+        Assert.All(calls, call => Assert.Contains(" " + call + "(", File.ReadAllText(visitor)));
+      }
 
       var old = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
       foreach (var file in files)
@@ -81,8 +96,9 @@ namespace PsiGen.Tests
     [Fact]
     public void OptionsSuppressVisitorsAndAddSemanticVisitorsAndTests()
     {
-      var folder = NewGrammarFolder(WithOptions(
-        "suppressVisitor;\nsemanticVisitorClassName = \"MiniSemanticVisitor\";\ntestTargetSubdir = \"Tests\";\n"));
+      var grammar = Edit(ourExample, "options {",
+        "options {\nsuppressVisitor;\nsemanticVisitorClassName = \"MiniSemanticVisitor\";\ntestTargetSubdir = \"Tests\";\n");
+      var folder = NewGrammarFolder(Edit(grammar, "returnStatement :", "returnStatement options { hasSemanticInterface; } :"));
 
       var (exitCode, _, err) = Run(folder);
       Assert.True(exitCode == 0, err);
@@ -91,12 +107,28 @@ namespace PsiGen.Tests
       var tree = Path.Combine(folder, "out", "Tree");
       var semantic = new[] { "MiniSemanticVisitor.cs", "MiniSemanticVisitor`2.cs" }.Select(name => Path.Combine(tree, name));
       var test = Path.Combine(folder, "out", "Tests", "PsiGeneratedTest.cs");
+      foreach (var file in semantic)
+        Assert.Contains("VisitReturnStatement(", File.ReadAllText(file));
+      Assert.Contains("TestMiniFile(", File.ReadAllText(test));
       foreach (var file in semantic.Append(test))
-      {
-        Assert.Contains(file, files);
         AssertParses(file);
-      }
-      Assert.Contains("class PsiGeneratedTest", File.ReadAllText(test));
+    }
+
+    /// <summary>Also gives one node a custom visit method, which its default visit calls.</summary>
+    [Fact]
+    public void GrammarWithWarningsButNoErrorsStillGeneratesAndPrintsEachWarning()
+    {
+      var grammar = ourExample.Replace("[declaredType, declaredName]", "[declaredType, undeclaredName]");
+      var folder = NewGrammarFolder(Edit(grammar, "returnStatement :", "returnStatement options { customVisit = \"VisitReturn\"; } :"));
+
+      var (exitCode, stdout, err) = Run(folder);
+      Assert.True(exitCode == 0, err);
+      foreach (var user in new[] { "functionDeclaration", "variableDeclaration" })
+        Assert.Contains("warning : Undefined rule argument undeclaredName in the usage of the nonterminal " + user, err);
+      Assert.Contains("2 warning(s)", err);
+      Assert.DoesNotContain("error", err);
+      Assert.Contains($"Generated {OutputFiles(folder).Length} files", stdout);
+      Assert.Contains("VisitReturn(returnStatementParam);", File.ReadAllText(Path.Combine(folder, "out", "Tree", "MiniTreeVisitor.cs")));
     }
   }
 }
