@@ -1371,8 +1371,7 @@ namespace JetBrains.MelbeTra.PsiGen
 		}
 
 		/// <summary>
-		/// The writer is closed here, so it cannot be reused after tests are generated. Unsupported
-		/// targets get only a diagnostic.
+		/// Unsupported targets get only a diagnostic.
 		/// </summary>
 		public void GenerateTests(CodeWriter writer)
 		{
@@ -1393,7 +1392,6 @@ namespace JetBrains.MelbeTra.PsiGen
 			vc.Put("testlist", testList);
 			vc.Put("stubpackage", Options.PsiStubsPackageName);
 			writer.ExpandTemplate("Test", vc);
-			writer.Close();
 		}
 
 		public void GenerateErrorMessages(CodeWriter writer)

@@ -100,9 +100,10 @@ namespace PsiGen.Tests
         "options {\nsuppressVisitor;\nsemanticVisitorClassName = \"MiniSemanticVisitor\";\ntestTargetSubdir = \"Tests\";\n");
       var folder = NewGrammarFolder(Edit(grammar, "returnStatement :", "returnStatement options { hasSemanticInterface; } :"));
 
-      var (exitCode, _, err) = Run(folder);
+      var (exitCode, stdout, err) = Run(folder);
       Assert.True(exitCode == 0, err);
       var files = OutputFiles(folder);
+      Assert.Contains($"Generated {files.Length} files\nSkipped generation of 0 files", stdout.Replace("\r", ""));
       Assert.DoesNotContain(files, file => Path.GetFileName(file).StartsWith("MiniTreeVisitor"));
       var tree = Path.Combine(folder, "out", "Tree");
       var semantic = new[] { "MiniSemanticVisitor.cs", "MiniSemanticVisitor`2.cs" }.Select(name => Path.Combine(tree, name));
