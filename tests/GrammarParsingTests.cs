@@ -14,7 +14,7 @@ namespace PsiGen.Tests
     [Fact]
     public void ExampleParsesIntoItsNonterminalsOptionsAndGetters()
     {
-      var grammar = GrammarParsing.Parse(File.ReadAllText(ExamplePath("Mini.psi")));
+      var grammar = GrammarParsing.Parse(File.ReadAllText(ProgramRunner.ExampleGrammar));
 
       Assert.Equal(
         new[]
@@ -70,14 +70,6 @@ namespace PsiGen.Tests
 
       Assert.Equal(nonterminals,
         string.Join(" ", grammar.GetNonterminals().Select(nt => nt.Name).OrderBy(name => name, StringComparer.Ordinal)));
-    }
-
-    private static string ExamplePath(string name)
-    {
-      var dir = new DirectoryInfo(AppContext.BaseDirectory);
-      while (!File.Exists(Path.Combine(dir.FullName, "examples", name)))
-        dir = dir.Parent;
-      return Path.Combine(dir.FullName, "examples", name);
     }
   }
 }

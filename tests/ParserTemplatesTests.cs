@@ -14,30 +14,15 @@ namespace PsiGen.Tests
   /// <summary>The parser file, TokenBitsets and ErrorMessages, generated from the parser templates.</summary>
   public class ParserTemplatesTests
   {
-    private static string ExampleGrammar()
-    {
-      var dir = AppContext.BaseDirectory;
-      while (!File.Exists(Path.Combine(dir, "PsiGen.sln")))
-        dir = Path.GetDirectoryName(dir);
-      return Path.Combine(dir, "examples", "Mini.psi");
-    }
-
-    private static SyntaxTree ParseAsCSharp(string file)
-    {
-      var tree = CSharpSyntaxTree.ParseText(File.ReadAllText(file), path: file);
-      Assert.Empty(tree.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error).Select(d => d.ToString()));
-      return tree;
-    }
-
     [Fact]
     public void ExampleGrammarGivesParserTokenBitsetsAndErrorMessagesThatParseAsCSharp()
     {
       var dir = ProgramRunner.NewFolder();
-      var (exitCode, _, stderr) = ProgramRunner.Run(dir, "-s", "out", ExampleGrammar());
+      var (exitCode, _, stderr) = ProgramRunner.Run(dir, "-s", "out", ProgramRunner.ExampleGrammar);
       Assert.True(exitCode == 0, stderr);
 
       var parsing = Path.Combine(dir, "out", "Parsing");
-      var methods = ParseAsCSharp(Path.Combine(parsing, "MiniParser.cs")).GetRoot().DescendantNodes()
+      var methods = CSharpSyntaxTree.ParseText(File.ReadAllText(Path.Combine(parsing, "MiniParser.cs"))).GetRoot().DescendantNodes()
         .OfType<MethodDeclarationSyntax>().Select(m => m.Identifier.Text).ToList();
       string[] expected =
       {
@@ -54,7 +39,7 @@ namespace PsiGen.Tests
       Assert.Contains("class TokenBitsets", File.ReadAllText(Path.Combine(parsing, "TokenBitsets.cs")));
       Assert.Contains("GetErrorMessage0()", File.ReadAllText(Path.Combine(parsing, "ErrorMessages.cs")));
       foreach (var file in Directory.GetFiles(Path.Combine(dir, "out"), "*.cs", SearchOption.AllDirectories))
-        ParseAsCSharp(file);
+        ProgramRunner.AssertParsesAsCSharp(file);
     }
 
     /// <summary>Grammar features Mini.psi does not use, each reaching its own templates.</summary>
@@ -78,7 +63,7 @@ namespace PsiGen.Tests
       ProgramRunner.Run(dir, "-s", "out", "test.psi");
 
       var file = Path.Combine(dir, "out", "Parsing", "P.cs");
-      ParseAsCSharp(file);
+      ProgramRunner.AssertParsesAsCSharp(file);
       Assert.Contains(expected, File.ReadAllText(file));
     }
   }

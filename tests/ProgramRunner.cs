@@ -1,6 +1,11 @@
+using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using JetBrains.MelbeTra.PsiGen;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Xunit;
 
 namespace PsiGen.Tests
 {
@@ -23,6 +28,24 @@ namespace PsiGen.Tests
       var stderr = process.StandardError.ReadToEndAsync();
       process.WaitForExit();
       return (process.ExitCode, stdout.Result, stderr.Result);
+    }
+
+    /// <summary>The README's example grammar, examples/Mini.psi.</summary>
+    public static readonly string ExampleGrammar = FindExampleGrammar();
+
+    private static string FindExampleGrammar()
+    {
+      var dir = AppContext.BaseDirectory;
+      while (!File.Exists(Path.Combine(dir, "PsiGen.sln")))
+        dir = Path.GetDirectoryName(dir);
+      return Path.Combine(dir, "examples", "Mini.psi");
+    }
+
+    public static void AssertParsesAsCSharp(string file)
+    {
+      var errors = CSharpSyntaxTree.ParseText(File.ReadAllText(file), path: file).GetDiagnostics()
+        .Where(d => d.Severity == DiagnosticSeverity.Error);
+      Assert.True(!errors.Any(), file + ": " + string.Join("; ", errors));
     }
 
     public static string NewFolder()

@@ -14,18 +14,10 @@ namespace PsiGen.Tests
   /// </summary>
   public class PsiTemplatesTests
   {
-    private static readonly string ourExample = File.ReadAllText(FindExample());
+    private static readonly string ourExample = File.ReadAllText(ProgramRunner.ExampleGrammar);
 
     /// <summary>Makes the source interfaces ISourceX, so they do not share files with the semantic IX.</summary>
     private const string SourcePrefix = "\"sourceInterfaceNamePrefix\" = \"Source\";";
-
-    private static string FindExample()
-    {
-      var dir = new DirectoryInfo(AppContext.BaseDirectory);
-      while (!File.Exists(Path.Combine(dir.FullName, "examples", "Mini.psi")))
-        dir = dir.Parent!;
-      return Path.Combine(dir.FullName, "examples", "Mini.psi");
-    }
 
     /// <summary>
     /// Runs the example grammar, with the given options added and texts replaced, in a new folder
@@ -48,11 +40,8 @@ namespace PsiGen.Tests
 
       var files = Directory.GetFiles(folder, "*.cs", SearchOption.AllDirectories)
         .ToDictionary(file => Path.GetRelativePath(folder, file).Replace('\\', '/'), File.ReadAllText);
-      foreach (var (name, text) in files)
-      {
-        var errors = CSharpSyntaxTree.ParseText(text).GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error);
-        Assert.True(!errors.Any(), name + ": " + string.Join("; ", errors));
-      }
+      foreach (var name in files.Keys)
+        ProgramRunner.AssertParsesAsCSharp(Path.Combine(folder, name));
       return files;
     }
 

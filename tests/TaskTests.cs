@@ -35,13 +35,6 @@ namespace PsiGen.Tests
       return settings;
     }
 
-    private static string ExampleGrammar()
-    {
-      var dir = AppContext.BaseDirectory;
-      while (!File.Exists(Path.Combine(dir, "PsiGen.sln"))) dir = Path.GetDirectoryName(dir);
-      return Path.Combine(dir, "examples", "Mini.psi");
-    }
-
     private static Dictionary<string, string> Files(string folder) =>
       Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
         .ToDictionary(f => Path.GetRelativePath(folder, f), File.ReadAllText);
@@ -50,7 +43,7 @@ namespace PsiGen.Tests
     public void GeneratesWithoutCache()
     {
       var output = ProgramRunner.NewFolder();
-      var (errors, infos) = RunTask(ExampleGrammar(), output, Item("DontCache", ""));
+      var (errors, infos) = RunTask(ProgramRunner.ExampleGrammar, output, Item("DontCache", ""));
       Assert.Empty(errors);
       Assert.Equal("PsiGen: Mini.psi", infos[0]);
       Assert.Contains(Files(output).Keys, f => f.EndsWith("Parser.cs"));
@@ -61,11 +54,11 @@ namespace PsiGen.Tests
     {
       var cache = ProgramRunner.NewFolder();
       var first = ProgramRunner.NewFolder();
-      RunTask(ExampleGrammar(), first, CacheSettings(cache));
+      RunTask(ProgramRunner.ExampleGrammar, first, CacheSettings(cache));
       // Program.Execute sets Program.Grammar on every run; a hit must not run it.
       Program.Grammar = null;
       var second = ProgramRunner.NewFolder();
-      var (errors, _) = RunTask(ExampleGrammar(), second, CacheSettings(cache));
+      var (errors, _) = RunTask(ProgramRunner.ExampleGrammar, second, CacheSettings(cache));
       Assert.Empty(errors);
       Assert.Null(Program.Grammar);
       Assert.NotEmpty(Files(first));

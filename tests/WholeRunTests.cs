@@ -14,15 +14,7 @@ namespace PsiGen.Tests
   /// </summary>
   public class WholeRunTests
   {
-    private static readonly string ourExample = File.ReadAllText(FindExample());
-
-    private static string FindExample()
-    {
-      var dir = new DirectoryInfo(AppContext.BaseDirectory);
-      while (!File.Exists(Path.Combine(dir.FullName, "examples", "Mini.psi")))
-        dir = dir.Parent!;
-      return Path.Combine(dir.FullName, "examples", "Mini.psi");
-    }
+    private static readonly string ourExample = File.ReadAllText(ProgramRunner.ExampleGrammar);
 
     /// <summary>Replaces the first occurrence of a text in the example grammar.</summary>
     private static string Edit(string grammar, string text, string replacement)
@@ -46,13 +38,6 @@ namespace PsiGen.Tests
     private static string[] OutputFiles(string folder) =>
       Directory.GetFiles(Path.Combine(folder, "out"), "*", SearchOption.AllDirectories);
 
-    private static void AssertParses(string file)
-    {
-      var errors = CSharpSyntaxTree.ParseText(File.ReadAllText(file)).GetDiagnostics()
-        .Where(d => d.Severity == DiagnosticSeverity.Error);
-      Assert.True(!errors.Any(), file + ": " + string.Join("; ", errors));
-    }
-
     [Fact]
     public void ExampleGrammarGeneratesParsableFilesThenSkipsThemAllAndDeletesAStrayFile()
     {
@@ -65,7 +50,7 @@ namespace PsiGen.Tests
       Assert.Contains("Skipped generation of 0 files", first.Out);
       Assert.Contains("Deleted 0 obsolete files", first.Out);
       foreach (var file in files)
-        AssertParses(file);
+        ProgramRunner.AssertParsesAsCSharp(file);
       // Each visitor declares the visit method the node classes' Accept methods call.
       var calls = Regex.Matches(File.ReadAllText(Path.Combine(folder, "out", "Tree", "Impl", "Block.cs")), @"visitor\.(\w+)\(")
         .Select(match => match.Groups[1].Value).ToList();
@@ -112,7 +97,7 @@ namespace PsiGen.Tests
         Assert.Contains("VisitReturnStatement(", File.ReadAllText(file));
       Assert.Contains("TestMiniFile(", File.ReadAllText(test));
       foreach (var file in semantic.Append(test))
-        AssertParses(file);
+        ProgramRunner.AssertParsesAsCSharp(file);
     }
 
     /// <summary>Also gives one node a custom visit method, which its default visit calls.</summary>
