@@ -36,15 +36,10 @@ namespace antlr
     public override string ToString() => "[\"" + myText + "\",<" + Type + ">,line=" + myLine + ",col=" + myColumn + "]";
   }
 
-  /// <summary>A source of tokens; a lexer implements it and ends with a token of type Token.EOF_TYPE.</summary>
+  /// <summary>A source of tokens; a lexer implements it and ends with an end-of-file token.</summary>
   public interface TokenStream
   {
     IToken nextToken();
-  }
-
-  public static class Token
-  {
-    public const int EOF_TYPE = 1;
   }
 
   /// <summary>Buffers tokens of a TokenStream so that the parser can look k tokens ahead.</summary>
@@ -86,37 +81,16 @@ namespace antlr
     }
   }
 
-  public abstract class Parser
+  /// <summary>A parser with k tokens of lookahead over a token buffer.</summary>
+  public class LLkParser
   {
     protected ParserSharedInputState inputState;
     protected string[] tokenNames;
-
-    protected Parser(ParserSharedInputState state)
-    {
-      inputState = state;
-    }
-
-    public string getFilename() => inputState.filename;
-
-    public abstract int LA(int i);
-    public abstract IToken LT(int i);
-    public abstract void consume();
-
-    /// <summary>Consumes the next token if it is of type t, else throws MismatchedTokenException.</summary>
-    public virtual void match(int t)
-    {
-      if (LA(1) != t)
-        throw new MismatchedTokenException(tokenNames, LT(1), t, getFilename());
-      consume();
-    }
-  }
-
-  public class LLkParser : Parser
-  {
     protected readonly int k;
 
-    public LLkParser(ParserSharedInputState state, int k) : base(state)
+    public LLkParser(ParserSharedInputState state, int k)
     {
+      inputState = state;
       this.k = k;
     }
 
@@ -128,9 +102,19 @@ namespace antlr
     {
     }
 
-    public override int LA(int i) => inputState.input.LA(i);
-    public override IToken LT(int i) => inputState.input.LT(i);
-    public override void consume() => inputState.input.consume();
+    public string getFilename() => inputState.filename;
+
+    public int LA(int i) => inputState.input.LA(i);
+
+    public IToken LT(int i) => inputState.input.LT(i);
+
+    /// <summary>Consumes the next token if it is of type t, else throws MismatchedTokenException.</summary>
+    public void match(int t)
+    {
+      if (LA(1) != t)
+        throw new MismatchedTokenException(tokenNames, LT(1), t, getFilename());
+      inputState.input.consume();
+    }
   }
 
   public class ANTLRException : Exception
