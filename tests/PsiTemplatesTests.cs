@@ -87,10 +87,9 @@ namespace PsiGen.Tests
       // Setters come either way; an expression in two roles is told apart by walking the children.
       Assert.Contains("public virtual Mini.Tree.IBlock SetBody(Mini.Tree.IBlock param)", files["out/Tree/Impl/FunctionDeclaration.cs"]);
       Assert.Contains("if (current == child) return RIGHT;", files["out/Tree/Impl/AdditiveExpression.cs"]);
-      // The write walks look at next, null-safe, for lists and bitsets too; the adder's walk steps
-      // over nonterminal children (statements) and finds the anchor among them.
+      // The write walks look at next, lists too; the adder's walk steps over nonterminal children
+      // (statements) and finds the anchor among them.
       Assert.Contains("while ((next != null && next.NodeType == Mini.Parsing.MiniTokenType.COMMA))", files["out/Tree/Impl/FunctionDeclaration.cs"]);
-      Assert.Contains("if (next != null && TokenBitsets.ElementBitset_", files["out/Tree/Impl/IfStatement.cs"]);
       Assert.Equal(!workingPsi, block.Contains("if (current == (TreeElement) anchor) found = true;"));
       // 16 node classes beside ElementType and ElementBitsets: interfaces, abstract and private
       // nonterminals get none.

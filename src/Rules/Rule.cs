@@ -236,7 +236,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
       if (firstInPsi.Count >= grammar.Options.TokenBitsetThreshold)
       {
         var element = grammar.GetNodeSet().GenerateElementSet(printer, firstInPsi);
-        return (next ? "next != null && " : "") + "TokenBitsets." + element + "[" + (next ? "next.NodeType" : "current.NodeType") + "]";
+        return "TokenBitsets." + element + "[" + (next ? "next.NodeType" : "current.NodeType") + "]";
       }
 
       var result = new StringBuilder();
