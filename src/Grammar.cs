@@ -139,8 +139,6 @@ namespace JetBrains.MelbeTra.PsiGen
 		/// </summary>
 		public void GenerateParser(CodeWriter printer)
 		{
-			// The follows are printed before anything computes them, so this only works after
-			// follow sets have already been requested.
 			if (Program.CommandLineArgs.Verbose)
 			{
 				PrintFollows(Console.Out);
@@ -455,7 +453,7 @@ namespace JetBrains.MelbeTra.PsiGen
 			foreach (var nt in GetNonterminals())
 			{
 				outputStream.Write("Follows for " + nt + ":");
-				foreach (var follow in myFollows[nt].TerminalOccurrences)
+				foreach (var follow in Follow(nt).TerminalOccurrences)
 				{
 					outputStream.Write(follow + " ");
 				}

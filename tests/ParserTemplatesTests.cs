@@ -18,8 +18,10 @@ namespace PsiGen.Tests
     public void ExampleGrammarGivesParserTokenBitsetsAndErrorMessagesThatParseAsCSharp()
     {
       var dir = ProgramRunner.NewFolder();
-      var (exitCode, _, stderr) = ProgramRunner.Run(dir, "-s", "out", ProgramRunner.ExampleGrammar);
+      var (exitCode, stdout, stderr) = ProgramRunner.Run(dir, "-v", "-s", "out", ProgramRunner.ExampleGrammar);
       Assert.True(exitCode == 0, stderr);
+      // -v prints the follow sets before the parser is generated.
+      Assert.Contains("Follows for block:RBRACE ", stdout);
 
       var parsing = Path.Combine(dir, "out", "Parsing");
       var methods = CSharpSyntaxTree.ParseText(File.ReadAllText(Path.Combine(parsing, "MiniParser.cs"))).GetRoot().DescendantNodes()

@@ -10,11 +10,13 @@ namespace PsiGen.Tests
   public class TemplateEngineTests
   {
     /// <summary>The run sets up its template engine, then stops at validation and deletes nothing.</summary>
-    [Fact]
-    public void SemanticErrorStopsTheRunAfterTemplateSetUp()
+    [Theory]
+    [InlineData("a : B ;\nc : D undefinedRule ;\n", "Bad.psi(2;0): error :Usage of undefined nonterminal undefinedRule")]
+    [InlineData("a : B ;\nc : &q<R, Rr> D ;\n", "Bad.psi(2;0): error :Usage of undeclared parameter q in nonterminal c")]
+    public void SemanticErrorStopsTheRunAfterTemplateSetUp(string grammar, string error)
     {
       var folder = ProgramRunner.NewFolder();
-      File.WriteAllText(Path.Combine(folder, "Bad.psi"), "a : B ;\nc : D undefinedRule ;\n");
+      File.WriteAllText(Path.Combine(folder, "Bad.psi"), grammar);
       var kept = Path.Combine(folder, "out", "Kept.cs");
       Directory.CreateDirectory(Path.GetDirectoryName(kept));
       File.WriteAllText(kept, "");
@@ -22,7 +24,7 @@ namespace PsiGen.Tests
       var (exitCode, _, stderr) = ProgramRunner.Run(folder, "-s", "out", "Bad.psi");
 
       Assert.Equal(254, exitCode);
-      Assert.Contains("Bad.psi(2;0): error :Usage of undefined nonterminal undefinedRule", stderr);
+      Assert.Contains(error, stderr);
       Assert.Contains("There are critical errors in the grammar. Stage : parser generation. Compilation aborted", stderr);
       Assert.EndsWith(Environment.NewLine + "1 error(s)" + Environment.NewLine, stderr);
       Assert.True(File.Exists(kept));

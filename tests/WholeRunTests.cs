@@ -82,7 +82,8 @@ namespace PsiGen.Tests
     public void OptionsSuppressVisitorsAndAddSemanticVisitorsAndTests()
     {
       var grammar = Edit(ourExample, "options {",
-        "options {\nsuppressVisitor;\nsemanticVisitorClassName = \"MiniSemanticVisitor\";\ntestTargetSubdir = \"Tests\";\n");
+        "options {\nsuppressVisitor;\nsemanticVisitorClassName = \"MiniSemanticVisitor\";\ntestTargetSubdir = \"Tests\";\n" +
+        "\"sourceInterfaceNamePrefix\" = \"Source\";\n");
       var folder = NewGrammarFolder(Edit(grammar, "returnStatement :", "returnStatement options { hasSemanticInterface; } :"));
 
       var (exitCode, stdout, err) = Run(folder);
@@ -95,7 +96,7 @@ namespace PsiGen.Tests
       var test = Path.Combine(folder, "out", "Tests", "PsiGeneratedTest.cs");
       foreach (var file in semantic)
         Assert.Contains("VisitReturnStatement(", File.ReadAllText(file));
-      Assert.Contains("TestMiniFile(", File.ReadAllText(test));
+      Assert.Contains("TestSourceMiniFile(", File.ReadAllText(test));
       foreach (var file in semantic.Append(test))
         ProgramRunner.AssertParsesAsCSharp(file);
     }

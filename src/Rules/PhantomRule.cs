@@ -221,7 +221,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
         public override void ValidateParser(Diagnostics diagnostics)
         {
             base.ValidateParser(diagnostics);
-            if (GetOwner().GetNameToTypeMap()[GetReferencedName()] == null)
+            if (GetOwner().GetNameToTypeMap().TryGetValue(GetReferencedName()) == null)
             {
                 diagnostics.AddError(this, "Usage of undeclared parameter " + GetReferencedName() + " in nonterminal " + GetOwner().Name);
             }

@@ -157,7 +157,7 @@ namespace antlr
     public readonly IToken token;
 
     public NoViableAltException(IToken token, string fileName)
-      : base("unexpected token: " + token.getText(), fileName, token.getLine(), token.getColumn())
+      : base("unexpected token: " + token, fileName, token.getLine(), token.getColumn())
     {
       this.token = token;
     }
