@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using JetBrains.MelbeTra.PsiGen.Generator;
-using NVelocity;
 
 namespace JetBrains.MelbeTra.PsiGen.Output
 {
@@ -70,46 +69,21 @@ namespace JetBrains.MelbeTra.PsiGen.Output
 		}
 
 		/// <summary>
-		/// A collection getter also gets its enumerable variant, which is never cached.
+		/// The return type is computed first, since the prototype contexts read it.
 		/// </summary>
 		public override string Generate(CodeWriter writer)
 		{
 			GetReturnType();
-			VelocityContext context = GetContextForPrototype();
-			context.Put("body", GenerateGetterBody(writer, false));
-			context.Put("cached", myIsCached ? "yes" : "");
-			context.Put("cachename", GetCacheName());
-			context.Put("hidden", myIsHidden ? "yes" : "");
-			string result = writer.ExpandTemplateToString("Getter", context);
-			if (IsMultiple())
-			{
-				VelocityContext enumerableContext = GetContextForPrototypeEnumerable();
-				enumerableContext.Put("body", GenerateGetterBody(writer, true));
-				enumerableContext.Put("cached", "");
-				enumerableContext.Put("hidden", myIsHidden ? "yes" : "");
-				result = result + "\n" + writer.ExpandTemplateToString("Getter", enumerableContext);
-			}
-			return result;
+			return GenerateGetter(writer, myIsCached, GetCacheName(), myIsHidden);
 		}
 
 		public override string GeneratePrototype(CodeWriter writer)
 		{
 			GetReturnType();
-			VelocityContext context = GetContextForPrototype();
-			context.Put("hidden", myIsHidden ? "yes" : "");
-			return writer.ExpandTemplateToString("GetterPrototype", context);
+			return GenerateGetterPrototype(writer, false, myIsHidden);
 		}
 
-		public override string GeneratePrototypeEnumerable(CodeWriter writer)
-		{
-			if (!IsMultiple())
-			{
-				return "";
-			}
-			VelocityContext context = GetContextForPrototypeEnumerable();
-			context.Put("hidden", myIsHidden ? "yes" : "");
-			return writer.ExpandTemplateToString("GetterPrototype", context);
-		}
+		public override string GeneratePrototypeEnumerable(CodeWriter writer) => GenerateGetterPrototype(writer, true, myIsHidden);
 
 		public override bool IsSemantic() => Role.INTERFACE_PARAMETER_SEMANTIC.Equals(myInterfaceName);
 

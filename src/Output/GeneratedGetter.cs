@@ -1,6 +1,5 @@
 using System;
 using JetBrains.MelbeTra.PsiGen.Generator;
-using NVelocity;
 
 namespace JetBrains.MelbeTra.PsiGen.Output
 {
@@ -28,25 +27,13 @@ namespace JetBrains.MelbeTra.PsiGen.Output
 		/// </summary>
 		public override string Generate(CodeWriter writer)
 		{
-			VelocityContext context = GetContextForPrototype();
-			context.Put("body", GenerateGetterBody(writer, false));
 			bool cached = myRole.GetNamedParameter(Role.CACHED_PARAMETER) != null && GetName() == myRole.GetterName;
-			context.Put("cached", cached ? "yes" : "");
-			context.Put("cachename", myRole.GetCacheName());
-			string result = writer.ExpandTemplateToString("Getter", context);
-			if (IsMultiple())
-			{
-				VelocityContext enumerableContext = GetContextForPrototypeEnumerable();
-				enumerableContext.Put("body", GenerateGetterBody(writer, true));
-				enumerableContext.Put("cached", "");
-				result = result + "\n" + writer.ExpandTemplateToString("Getter", enumerableContext);
-			}
-			return result;
+			return GenerateGetter(writer, cached, myRole.GetCacheName(), false);
 		}
 
-		public override string GeneratePrototype(CodeWriter writer) => writer.ExpandTemplateToString("GetterPrototype", GetContextForPrototype());
+		public override string GeneratePrototype(CodeWriter writer) => GenerateGetterPrototype(writer, false, false);
 
-		public override string GeneratePrototypeEnumerable(CodeWriter writer) => IsMultiple() ? writer.ExpandTemplateToString("GetterPrototype", GetContextForPrototypeEnumerable()) : "";
+		public override string GeneratePrototypeEnumerable(CodeWriter writer) => GenerateGetterPrototype(writer, true, false);
 
 		public override bool IsSemantic() => myIsSemantic;
 

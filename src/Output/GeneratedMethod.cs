@@ -421,6 +421,44 @@ namespace JetBrains.MelbeTra.PsiGen.Output
 
 			return writer.ExpandTemplateToString("GetterBody", context);
 		}
+
+		/// <summary>
+		/// A getter through the Getter template; a collection getter also gets its enumerable
+		/// variant, which is never cached.
+		/// </summary>
+		protected string GenerateGetter(CodeWriter writer, bool cached, string cacheName, bool hidden)
+		{
+			VelocityContext context = GetContextForPrototype();
+			context.Put("body", GenerateGetterBody(writer, false));
+			context.Put("cached", cached ? "yes" : "");
+			context.Put("cachename", cacheName);
+			context.Put("hidden", hidden ? "yes" : "");
+			string result = writer.ExpandTemplateToString("Getter", context);
+			if (IsMultiple())
+			{
+				VelocityContext enumerableContext = GetContextForPrototypeEnumerable();
+				enumerableContext.Put("body", GenerateGetterBody(writer, true));
+				enumerableContext.Put("cached", "");
+				enumerableContext.Put("hidden", hidden ? "yes" : "");
+				result = result + "\n" + writer.ExpandTemplateToString("Getter", enumerableContext);
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// A getter's interface member through the GetterPrototype template; the enumerable variant
+		/// exists only for a collection getter, else it is empty.
+		/// </summary>
+		protected string GenerateGetterPrototype(CodeWriter writer, bool enumerable, bool hidden)
+		{
+			if (enumerable && !IsMultiple())
+			{
+				return "";
+			}
+			VelocityContext context = enumerable ? GetContextForPrototypeEnumerable() : GetContextForPrototype();
+			context.Put("hidden", hidden ? "yes" : "");
+			return writer.ExpandTemplateToString("GetterPrototype", context);
+		}
 		/// <summary>
 		/// Orders by name alone with ordinal comparison; GeneratedMethodComparator also orders by
 		/// method kind.
