@@ -313,7 +313,7 @@ namespace JetBrains.MelbeTra.PsiGen
         extends_ = EnvironmentNames.PsiElementClassFQName;
       }
       if (HasSemanticInterface()) {
-        extends_ = extends_ + "," + GetFqSemanticPsiInterfaceName();
+        extends_ = ("".Equals(extends_) ? "" : extends_ + ",") + GetFqSemanticPsiInterfaceName();
       }
       GeneratePsiInterfaceStub(printer, GetSourcePsiInterfaceName(), extends_, false, GenerationInfo.SourceInterface);
     }
@@ -341,7 +341,7 @@ namespace JetBrains.MelbeTra.PsiGen
         extends_ = EnvironmentNames.SemanticPsiElementClassFqName;
       }
       if (InterfaceBase != null) {
-        extends_ = extends_ + ", " + InterfaceBase;
+        extends_ = (extends_.Equals("") ? "" : extends_ + ", ") + InterfaceBase;
       }
       GeneratePsiInterfaceStub(printer, GetSemanticPsiInterfaceStubName(), extends_, true, GenerationInfo.SemanticInterface);
     }

@@ -19,11 +19,7 @@ namespace PsiGen.Tests
     /// <summary>Makes the source interfaces ISourceX, so they do not share files with the semantic IX.</summary>
     private const string SourcePrefix = "\"sourceInterfaceNamePrefix\" = \"Source\";";
 
-    /// <summary>
-    /// Runs the example grammar, with the given options added and texts replaced, in a new folder
-    /// (output root "out"); checks the run succeeds and every written file parses as C#. Returns the
-    /// written files' texts by path relative to the folder, with '/' separators.
-    /// </summary>
+    /// <summary>Runs the example grammar, with the given options added and texts replaced.</summary>
     private static Dictionary<string, string> RunAndParse(string options, string[] args, params (string From, string To)[] replacements)
     {
       var grammar = ourExample.Replace("namespaceImports = \"System\";", "namespaceImports = \"System\";\n" + options);
@@ -32,6 +28,15 @@ namespace PsiGen.Tests
         Assert.Contains(from, grammar);
         grammar = grammar.Replace(from, to);
       }
+      return RunGrammarAndParse(grammar, args);
+    }
+
+    /// <summary>
+    /// Runs the grammar in a new folder (output root "out"); checks the run succeeds and every written
+    /// file parses as C#. Returns the written files' texts by path relative to the folder, with '/' separators.
+    /// </summary>
+    private static Dictionary<string, string> RunGrammarAndParse(string grammar, string[] args)
+    {
       var folder = ProgramRunner.NewFolder();
       File.WriteAllText(Path.Combine(folder, "Mini.psi"), grammar);
 
@@ -66,6 +71,20 @@ namespace PsiGen.Tests
         Assert.Equal(generateAll, files.ContainsKey(name.Replace("ISource", "I")));
       if (generateAll)
         Assert.Contains("Mini.Tree.ISourceBlock ToTreeNode();", files["iout/Tree/IBlock.cs"]);
+    }
+
+    [Fact]
+    public void InterfaceBaseListsLeaveOutAnEmptyBaseElementName()
+    {
+      var files = RunGrammarAndParse(@"options {
+  parserClassName = ""KvParser""; parserPackage = ""Kv""; tokenTypeClassName = ""KvTokenType"";
+  psiInterfacePackageName = ""Kv.Tree""; psiStubsPackageName = ""Kv.Tree.Impl""; ""sourceInterfaceNamePrefix"" = ""Src"";
+}
+file : pair<PAIR, Pairs>* ;
+pair options { hasSemanticInterface; interfaceBaseName = ""System.IComparable""; } : KEY<KEY, Key> EQ VALUE<VALUE, Value> ;", new string[0]);
+
+      Assert.Contains("public partial interface ISrcPair\n  : Kv.Tree.IPair\n", files["out/ISrcPair.cs"].Replace("\r", ""));
+      Assert.Contains("public partial interface IPair\n  : System.IComparable\n", files["out/IPair.cs"].Replace("\r", ""));
     }
 
     [Theory]
