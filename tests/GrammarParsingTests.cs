@@ -50,8 +50,7 @@ namespace PsiGen.Tests
     [InlineData("a : B ;\r\n\"x : C ;", 4, "Lexer error during grammar parsing, details:line 4:")]
     public void BrokenGrammarIsReportedWithItsLine(string rules, int line, string details)
     {
-      var folder = ProgramRunner.NewFolder();
-      File.WriteAllText(Path.Combine(folder, "Broken.psi"), "/* two\r\n lines */\r\n" + rules);
+      var folder = ProgramRunner.NewFolder("Broken.psi", "/* two\r\n lines */\r\n" + rules);
 
       var (exitCode, _, stderr) = ProgramRunner.Run(folder, "-s", "out", "Broken.psi");
 

@@ -57,10 +57,9 @@ namespace PsiGen.Tests
     [InlineData("options { propagateExpectedTokenTypes; } a : (A | B | C | D | E | F) ;", "new UnexpectedToken(ErrorMessages.GetErrorMessage0(), TokenBitsets.TokenBitset_")]
     public void GrammarFeaturesGiveParsersThatParseAsCSharp(string rules, string expected)
     {
-      var dir = ProgramRunner.NewFolder();
       var options = "options { parserClassName = \"P\"; parserPackage = \"Test.Parsing\"; parserTargetSubdir = \"Parsing\"; "
                     + "tokenTypeClassName = \"T\"; psiStubsPackageName = \"Test.Tree\"; psiInterfacePackageName = \"Test.Tree\"; ";
-      File.WriteAllText(Path.Combine(dir, "test.psi"),
+      var dir = ProgramRunner.NewFolder("test.psi",
         rules.StartsWith("options {") ? options + rules.Substring("options {".Length) : options + "} " + rules);
       ProgramRunner.Run(dir, "-s", "out", "test.psi");
 

@@ -54,5 +54,13 @@ namespace PsiGen.Tests
       Directory.CreateDirectory(dir);
       return dir;
     }
+
+    /// <summary>A new folder holding one file, such as a grammar, with the given text.</summary>
+    public static string NewFolder(string fileName, string text)
+    {
+      var dir = NewFolder();
+      File.WriteAllText(Path.Combine(dir, fileName), text);
+      return dir;
+    }
   }
 }

@@ -37,8 +37,7 @@ namespace PsiGen.Tests
     /// </summary>
     private static Dictionary<string, string> RunGrammarAndParse(string grammar, string[] args)
     {
-      var folder = ProgramRunner.NewFolder();
-      File.WriteAllText(Path.Combine(folder, "Mini.psi"), grammar);
+      var folder = ProgramRunner.NewFolder("Mini.psi", grammar);
 
       var (exitCode, _, err) = ProgramRunner.Run(folder, new[] { "-s", "out" }.Concat(args).Append("Mini.psi").ToArray());
       Assert.True(exitCode == 0, err);

@@ -68,9 +68,8 @@ namespace PsiGen.Tests
     [Fact]
     public void GrammarWithErrorsThrowsAfterReportingToE()
     {
-      var dir = ProgramRunner.NewFolder();
+      var dir = ProgramRunner.NewFolder("Broken.psi", "file : missing ;\n");
       var grammar = Path.Combine(dir, "Broken.psi");
-      File.WriteAllText(grammar, "file : missing ;\n");
       var errors = new List<string>();
       var infos = new List<string>();
       var e = Assert.Throws<Exception>(() => new ParserGenTaskStub(

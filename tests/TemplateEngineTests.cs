@@ -15,8 +15,7 @@ namespace PsiGen.Tests
     [InlineData("a : B ;\nc : &q<R, Rr> D ;\n", "Bad.psi(2;0): error :Usage of undeclared parameter q in nonterminal c")]
     public void SemanticErrorStopsTheRunAfterTemplateSetUp(string grammar, string error)
     {
-      var folder = ProgramRunner.NewFolder();
-      File.WriteAllText(Path.Combine(folder, "Bad.psi"), grammar);
+      var folder = ProgramRunner.NewFolder("Bad.psi", grammar);
       var kept = Path.Combine(folder, "out", "Kept.cs");
       Directory.CreateDirectory(Path.GetDirectoryName(kept));
       File.WriteAllText(kept, "");

@@ -24,14 +24,6 @@ namespace PsiGen.Tests
       return grammar.Substring(0, index) + replacement + grammar.Substring(index + text.Length);
     }
 
-    /// <summary>Writes the grammar into a new folder; the output root is its subfolder "out".</summary>
-    private static string NewGrammarFolder(string grammar)
-    {
-      var folder = ProgramRunner.NewFolder();
-      File.WriteAllText(Path.Combine(folder, "Mini.psi"), grammar);
-      return folder;
-    }
-
     private static (int ExitCode, string Out, string Err) Run(string folder) =>
       ProgramRunner.Run(folder, "-s", Path.Combine(folder, "out"), "Mini.psi");
 
@@ -41,7 +33,7 @@ namespace PsiGen.Tests
     [Fact]
     public void ExampleGrammarGeneratesParsableFilesThenSkipsThemAllAndDeletesAStrayFile()
     {
-      var folder = NewGrammarFolder(ourExample);
+      var folder = ProgramRunner.NewFolder("Mini.psi", ourExample);
 
       var first = Run(folder);
       Assert.True(first.ExitCode == 0, first.Err);
@@ -84,7 +76,7 @@ namespace PsiGen.Tests
       var grammar = Edit(ourExample, "options {",
         "options {\nsuppressVisitor;\nsemanticVisitorClassName = \"MiniSemanticVisitor\";\ntestTargetSubdir = \"Tests\";\n" +
         "\"sourceInterfaceNamePrefix\" = \"Source\";\n");
-      var folder = NewGrammarFolder(Edit(grammar, "returnStatement :", "returnStatement options { hasSemanticInterface; } :"));
+      var folder = ProgramRunner.NewFolder("Mini.psi", Edit(grammar, "returnStatement :", "returnStatement options { hasSemanticInterface; } :"));
 
       var (exitCode, stdout, err) = Run(folder);
       Assert.True(exitCode == 0, err);
@@ -106,7 +98,7 @@ namespace PsiGen.Tests
     public void GrammarWithWarningsButNoErrorsStillGeneratesAndPrintsEachWarning()
     {
       var grammar = ourExample.Replace("[declaredType, declaredName]", "[declaredType, undeclaredName]");
-      var folder = NewGrammarFolder(Edit(grammar, "returnStatement :", "returnStatement options { customVisit = \"VisitReturn\"; } :"));
+      var folder = ProgramRunner.NewFolder("Mini.psi", Edit(grammar, "returnStatement :", "returnStatement options { customVisit = \"VisitReturn\"; } :"));
 
       var (exitCode, stdout, err) = Run(folder);
       Assert.True(exitCode == 0, err);
