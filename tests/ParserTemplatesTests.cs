@@ -44,7 +44,10 @@ namespace PsiGen.Tests
         ProgramRunner.AssertParsesAsCSharp(file);
     }
 
-    /// <summary>Grammar features Mini.psi does not use, each reaching its own templates.</summary>
+    /// <summary>
+    /// Grammar features Mini.psi does not use, each reaching its own templates; then alternatives
+    /// that can be empty or have no lookahead, and levels holding operators beside common-head ones.
+    /// </summary>
     [Theory]
     [InlineData("a : X b Y ; errorhandling b options { parsingContext; preCheckExpected; } : Z W ;", "HandlePreCheckErrorInB(result, error);")]
     [InlineData("a : X`Keyword Y ;", "private partial bool ExpectKeyword();")]
@@ -55,7 +58,16 @@ namespace PsiGen.Tests
     [InlineData("a : b ; b options { customParseFunction; } : X ;", "protected JetBrains.MelbeTra.Psi.ExtensionsAPI.Tree.TreeElement ParseBInternal()")]
     [InlineData("a : b ; b options { noInternalParseFunction; } : X ;", "=> throw new System.InvalidOperationException();")]
     [InlineData("options { propagateExpectedTokenTypes; } a : (A | B | C | D | E | F) ;", "new UnexpectedToken(ErrorMessages.GetErrorMessage0(), TokenBitsets.TokenBitset_")]
-    public void GrammarFeaturesGiveParsersThatParseAsCSharp(string rules, string expected)
+    [InlineData("a : (X? | Y?) Z ;", "else if (tokenType == Test.Tree.T.Y)")]
+    [InlineData("a : (b | c) Z ; b : b X ; c : c Y ;", "tokenType = myLexer.TokenType;\n        throw new UnexpectedToken(")]
+    [InlineData("interface e options { multilevel: (\"Add\" add; \"Neg\" neg); } : add | neg ; add : e<L, Left> PLUS e<R, Right> ; neg : MINUS e<O, Operand> ;",
+                "tokenType = myLexer.TokenType;\n      throw new UnexpectedToken(")]
+    // Only the common-head element continues an operand; the operator before one is tried first.
+    [InlineData("interface e options { multilevel: (\"Add\" add, neg); } : add | neg | lit ; add : e<L, Left> PLUS e<R, Right> ; neg : MINUS e<O, Operand> ; lit : NUMBER ;",
+                "if (tokenType == Test.Tree.T.MINUS)", "else if (tokenType == Test.Tree.T.MINUS)")]
+    [InlineData("interface e options { multilevel: (\"Add\" add, cast); } : add | cast | lit ; add : e<L, Left> PLUS e<R, Right> ; cast : hole hole ; abstract hole ; lit : NUMBER ;",
+                "tokenType = myLexer.TokenType;\n        tempParsingResult = ParseESimple();")]
+    public void GrammarFeaturesGiveParsersThatParseAsCSharp(string rules, string expected, string absent = null)
     {
       var options = "options { parserClassName = \"P\"; parserPackage = \"Test.Parsing\"; parserTargetSubdir = \"Parsing\"; "
                     + "tokenTypeClassName = \"T\"; psiStubsPackageName = \"Test.Tree\"; psiInterfacePackageName = \"Test.Tree\"; ";
@@ -65,7 +77,10 @@ namespace PsiGen.Tests
 
       var file = Path.Combine(dir, "out", "Parsing", "P.cs");
       ProgramRunner.AssertParsesAsCSharp(file);
-      Assert.Contains(expected, File.ReadAllText(file));
+      var text = File.ReadAllText(file).Replace("\r", "");
+      Assert.Contains(expected, text);
+      if (absent != null)
+        Assert.DoesNotContain(absent, text);
     }
   }
 

@@ -126,10 +126,15 @@ namespace JetBrains.MelbeTra.PsiGen.Multilevel
                     }
 
                     var firstset = new HashSet<Symbol>();
-                    OrRule.GenerateAlternatives(rules, sb, firstset, helper, printer, myOwner.myNonterminal.Grammar, true);
+                    // With no branch written (no lookahead), there is no if chain for an else to
+                    // join, and the common-head path stands alone.
+                    needtotalktoparent = !OrRule.GenerateAlternatives(rules, sb, firstset, helper, printer, myOwner.myNonterminal.Grammar, true);
 
-                    sb.AppendLine("else");
-                    sb.AppendLine("{");
+                    if (needtotalktoparent)
+                    {
+                        sb.AppendLine("else");
+                        sb.AppendLine("{");
+                    }
                 }
 
                 var context = new VelocityContext();
@@ -145,10 +150,9 @@ namespace JetBrains.MelbeTra.PsiGen.Multilevel
                     sb.AppendLine("while (true)");
                     sb.AppendLine("{");
                     sb.Append(helper.GenerateGetTokenType(printer));
-                    // Every level element is checked here, not only the common-head ones.
-                    for (int i = 0; i < myOwner.myLevelElements.Length; i++)
+                    for (int i = 0; i < commonhead.Count; i++)
                     {
-                        LevelElement element = myOwner.myLevelElements[i];
+                        LevelElement element = commonhead[i];
                         if (i > 0)
                         {
                             sb.AppendLine();

@@ -49,7 +49,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
         public override string[] GetPhantoms()
         {
             // The result is the longest common prefix of every alternative's phantoms. Example:
-            // [a,b,c] and [a,b,d] give [a,b]. With no sub-rules the result is null.
+            // [a,b,c] and [a,b,d] give [a,b]. With no sub-rules the result is empty.
             List<Rule> sr = SubRules;
             string[] result = null;
             foreach (Rule rule in sr)
@@ -78,7 +78,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
                     }
                 }
             }
-            return result;
+            return result ?? new string[0];
         }
 
         public override void UpdateTails(HashSet<NonterminalTail> nonterminalTails)
@@ -115,8 +115,6 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
             StringBuilder sb = new StringBuilder();
             bool first = GenerateAlternatives(SubRules, sb, expectedSymbols, helper, printer,
                                               GetOwner().Grammar, false);
-            // With no alternatives, no if/else chain is generated, so the fail clause must not
-            // open with "else".
             bool isNonEmpty = SubRules.Any();
             bool epsilonParserIsGenerated = false;
 
@@ -126,9 +124,8 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
                 {
                     if (rule.FirstHasEpsilon())
                     {
-                        // Alternatives that can be empty have no lookahead to test, so they become
-                        // the trailing else branch. Each one is written on its own; none of them
-                        // is turned into an extra condition.
+                        // The first alternative that can be empty becomes the trailing else
+                        // branch; an if chain has room for one, so the loop stops there.
                         if (!first)
                         {
                             sb.AppendLine("else");
@@ -142,14 +139,16 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
                         }
                         first = false;
                         epsilonParserIsGenerated = true;
+                        break;
                     }
                 }
             }
 
             if (!epsilonParserIsGenerated)
             {
-                // Fail clause
-                if (isNonEmpty)
+                // Fail clause. With no branch written (no alternatives, or none with a
+                // lookahead), no if/else chain is generated, so it must not open with "else".
+                if (!first)
                 {
                     sb.AppendLine("else");
                     sb.AppendLine("{");
@@ -168,7 +167,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
                     expectedSymbols.Add(GetOwner());
                 }
                 sb.AppendLine(helper.GenerateUnmatchedToken(expectedSymbols, printer, !GetOwner().IsInterface && !GetOwner().IsPrivate));
-                if (isNonEmpty)
+                if (!first)
                 {
                     sb.AppendLine("}");
                 }
