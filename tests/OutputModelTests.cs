@@ -127,5 +127,16 @@ other : STRING<STR, Text> ;
       Assert.Equal(expected, where + Typed(decl.StubClass.GetMethods().Where(m => m.GetName().Contains("Owner"))) + " / "
                              + Names(decl.NavigatorClass.GetMethods().Concat(decl.NodeNavigatorClass.GetMethods()).Where(m => m.GetName().Contains("Owner"))));
     }
+
+    /// <summary>A semantic getter's path ending in a role the nonterminal lacks is reported, and preparation goes on.</summary>
+    [Fact]
+    public void ExtrasGetterToAMissingRoleIsReported()
+    {
+      Grammar grammar = GrammarParsing.Parse(Options + " }\n" + Implementers.Replace("{0}", "").Replace("{1}", "")
+        .Replace("decl :", "decl extras { get { methodName = \"Owner\" path = <decl:NOPE> interface = \"semantic\" }; } :"));
+      Assert.True(grammar.ValidateParser());
+      grammar.PrepareForPsiGeneration();
+      Assert.Contains(grammar.GetDiagnostics().GetErrors(), e => e.GetText().EndsWith("Nonterminal decl does not have children with role NOPE"));
+    }
   }
 }

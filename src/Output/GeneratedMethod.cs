@@ -144,7 +144,7 @@ namespace JetBrains.MelbeTra.PsiGen.Output
 
 		/// <summary>
 		/// Every pair must unify both ways round. Unifies can be asymmetric in subclasses, so each
-		/// later method is asked about each earlier one.
+		/// later method is asked about each earlier one, and each earlier one about it.
 		/// </summary>
 		public static GeneratedMethod UnifyReturnType(List<GeneratedMethod> methods)
 		{
@@ -162,13 +162,13 @@ namespace JetBrains.MelbeTra.PsiGen.Output
 				return null;
 			}
 
-			// With n methods this makes n(n-1)/2 checks, for example 3 checks for 3 methods.
+			// With n methods this makes n(n-1)/2 pairs, for example 3 pairs for 3 methods.
 			for (int i = 0; i < methods.Count; i++)
 			{
 				GeneratedMethod previous = methods[i];
 				for (int j = i + 1; j < methods.Count; j++)
 				{
-					if (!methods[j].Unifies(previous))
+					if (!methods[j].Unifies(previous) || !previous.Unifies(methods[j]))
 					{
 						return null;
 					}
@@ -325,7 +325,7 @@ namespace JetBrains.MelbeTra.PsiGen.Output
 			// Must run before the custom-type override so that a custom type is never converted.
 			if (IsSemantic())
 			{
-				type = type.GetSemanticType();
+				type = type?.GetSemanticType();
 			}
 			if (customReturnType != null)
 			{

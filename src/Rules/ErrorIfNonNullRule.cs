@@ -30,9 +30,10 @@ namespace JetBrains.MelbeTra.PsiGen.Rules {
     }
 
     /// <summary>
-    /// Adds nothing, not even epsilon, unlike EmptyRule, even though FirstHasEpsilon returns true.
+    /// Consumes no input, so only epsilon, as EmptyRule gives.
     /// </summary>
     public override void FirstK(int k, HashSet<KSeq> result) {
+      result.Add(KSeq.Epsilon(k));
     }
 
     public override bool PsiFirstHasEpsilon() {
