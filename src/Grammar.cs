@@ -1067,16 +1067,16 @@ namespace JetBrains.MelbeTra.PsiGen
             private HashSet<Derivation> Paths { get; }
 
             /// <summary>
-            /// The stack enumerates from top to bottom, so iterating from the highest index walks
-            /// from the root edge down to the target. Once a multiple rule is crossed, every later
-            /// public nonterminal entry is flagged as composite.
+            /// The search pushes edges from the target upward and the stack enumerates from top to
+            /// bottom, so iterating from index 0 walks from the root edge down to the target. Once a
+            /// multiple rule is crossed, every later public nonterminal entry is flagged as composite.
             /// </summary>
             public void AddPath(Stack<GrammarEdge> path)
             {
                 // construct path info
                 var derivationPath = new List<Derivation.DerivationEntry>();
                 var isLastComposite = false;
-                for (var i = path.Count - 1; i >= 0; i--)
+                for (var i = 0; i < path.Count; i++)
                 {
                     var node = path.ElementAt(i).GetStart();
 

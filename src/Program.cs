@@ -389,9 +389,9 @@ namespace JetBrains.MelbeTra.PsiGen {
           }
         }
         catch (IOException e) {
-          // IO failures are only logged; the run still completes and this does not add a
-          // diagnostics error.
+          // IO failures are logged and added as a diagnostics error, so the run reports failure.
           ErrorWriter.WriteLine("[Existed={1}] Exception: {0}", e, existed);
+          Grammar?.GetDiagnostics().AddError("Cannot write " + myFilePath + ": " + e.Message);
         }
       }
     }

@@ -76,11 +76,11 @@ namespace JetBrains.MelbeTra.PsiGen {
     }
 
     /// <summary>
-    /// HashSet does not override GetHashCode, so equal sets can hash differently; the two sets are
-    /// compared by contents in Equals.
+    /// HashSet does not override GetHashCode, so the hash adds up its elements' hashes, in any
+    /// order, as Equals compares the two sets by contents.
     /// </summary>
     public override int GetHashCode() {
-      int result = TerminalOccurrences.GetHashCode();
+      int result = TerminalOccurrences.Aggregate(0, (sum, t) => sum + t.GetHashCode());
       result = 29*result + (HasEmptyElement ? 1 : 0);
       return result;
     }

@@ -5,6 +5,10 @@ namespace JetBrains.MelbeTra.PsiGen {
   /// everywhere.
   /// </summary>
   public class TestPrinter : System.IO.StringWriter {
+    public TestPrinter() {
+      NewLine = "\n";
+    }
+
     public override Encoding Encoding {
       get { return System.Text.Encoding.Default; }
     }

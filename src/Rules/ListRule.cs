@@ -90,11 +90,8 @@ namespace JetBrains.MelbeTra.PsiGen.Rules {
       }
     }
 
-    /// <summary>
-    /// Uses the sub-rule's FirstHasEpsilon, not its PsiFirstHasEpsilon.
-    /// </summary>
     public override bool PsiFirstHasEpsilon() {
-      return GetSubRule().FirstHasEpsilon();
+      return GetSubRule().PsiFirstHasEpsilon();
     }
 
     public override void PsiFirst(HashSet<Symbol> result) {

@@ -59,6 +59,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
                     }
                     GetOwner().Grammar.GetDiagnostics().AddError(this, "Cannot find symbol " + exprName +
                                                  " in the nonterminal " + item.GetOwner().Name);
+                    break;
                 }
             }
             clone.myReferencedName = exprName;
