@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using JetBrains.MelbeTra.PsiGen.Generator;
 using JetBrains.MelbeTra.PsiGen.Util;
 
@@ -47,8 +46,8 @@ namespace JetBrains.MelbeTra.PsiGen
 	public List<Message> GetMessages()
 	{
 		var messages = new List<Message>();
-		messages.AddAll(myErrors.Cast<Message>());
-		messages.AddAll(myWarnings.Cast<Message>());
+		messages.AddAll(myErrors);
+		messages.AddAll(myWarnings);
 		messages.Sort(this);
 		return messages;
 	}

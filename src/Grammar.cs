@@ -1007,7 +1007,7 @@ namespace JetBrains.MelbeTra.PsiGen
                 {
                     // This terminal name marks a custom lookahead, which is called as
                     // Lookahead<method>(). All other special terminals call Expect<method>().
-                    s = ((term.GetTerminal().Name == "CANT_EXPRESS_CUSTOM_LOOKAHEAD_AS_A_BITSET")
+                    s = ((term.GetTerminal().Name == TerminalOccurrence.FakeTerminalNameForCustomLookahead)
                             ? "Lookahead"
                             : "Expect") + term.GetCheckingMethod() + "()";
                 }
@@ -1626,7 +1626,7 @@ namespace JetBrains.MelbeTra.PsiGen
 		    public override string ToString()
 			{
 				if (Nonterminal == null)
-					return "/";
+					return LEVEL_UP;
 				return Nonterminal.Name + ":" + ChildRole;
 			}
 		}

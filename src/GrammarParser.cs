@@ -2490,9 +2490,9 @@ public  class GrammarParser : antlr.LLkParser
 			// terminal reference keeps alias, role and companion but drops any "{...}" and "[...]"
 			// lists parsed above.
 			if (Symbol.IsTerminalName(name.getText()))
-			  r = new TerminalRule(g.GetTerminal(name.getText()), (nonTermAlias != null) ? nonTermAlias.getText() : null, role, (companionAPI != null) ? companionAPI.getText() : (string)null);
+			  r = new TerminalRule(g.GetTerminal(name.getText()), (nonTermAlias != null) ? nonTermAlias.getText() : null, role, (companionAPI != null) ? companionAPI.getText() : null);
 			else
-			  r = new NonterminalRule(g.GetNonterminal(name.getText()), (nonTermAlias != null) ? nonTermAlias.getText() : null, l.ToArray(), role, escapedParams.ToArray(), (companionAPI != null) ? companionAPI.getText() : (string)null);
+			  r = new NonterminalRule(g.GetNonterminal(name.getText()), (nonTermAlias != null) ? nonTermAlias.getText() : null, l.ToArray(), role, escapedParams.ToArray(), (companionAPI != null) ? companionAPI.getText() : null);
 			r.SourceLine = name.getLine();
 			
 			break;

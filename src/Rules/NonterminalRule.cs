@@ -111,7 +111,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
             // pseudo-terminal that carries the expression text instead of a terminal set.
             if (myCustomLookahead != null)
             {
-                Terminal cannotExpressCustomLookahead = new Terminal("CANT_EXPRESS_CUSTOM_LOOKAHEAD_AS_A_BITSET")
+                Terminal cannotExpressCustomLookahead = new Terminal(TerminalOccurrence.FakeTerminalNameForCustomLookahead)
                 {
                     Grammar = myNonterminal.Grammar
                 };

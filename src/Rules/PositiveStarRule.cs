@@ -123,7 +123,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
       RuleUtil.AddExpectedSymbols(expectedSet, GetSubRule());
 
       result.AppendLine(
-        helper.GenerateUnmatchedToken((IReadOnlyCollection<Symbol>) expectedSet, printer,
+        helper.GenerateUnmatchedToken(expectedSet, printer,
                                       !GetOwner().IsInterface && !GetOwner().IsPrivate));
 
       result.AppendLine("}");
