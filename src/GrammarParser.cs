@@ -321,8 +321,8 @@ public  class GrammarParser : antlr.LLkParser
 		IToken  testTargetSubdirName = null;
 		IToken  semanticVisitorClassNameName = null;
 		IToken  hierarchicalSemanticVisitorClassNameName = null;
-		IToken  environmentValue = null;
-		IToken  envTargetName = null;
+		IToken  envName = null;
+		IToken  envValue = null;
 		IToken  tokenBitsetThresholdInt = null;
 		IToken  elementTypeBaseClass = null;
 		IToken  publicChildRolePrefixName = null;
@@ -652,19 +652,19 @@ public  class GrammarParser : antlr.LLkParser
 				g.Options.SeparateHierarchies = true;
 				break;
 			}
-			// An entry of the form "value" = "target"; is not stored on g.Options; it goes to the
+			// An entry of the form "name" = "value"; is not stored on g.Options; it goes to the
 			// static EnvironmentNames table, so it affects every grammar processed afterwards in
 			// the same process.
 			case STRING_LITERAL:
 			{
-				environmentValue = LT(1);
+				envName = LT(1);
 				match(STRING_LITERAL);
 				match(EQ);
-				envTargetName = LT(1);
+				envValue = LT(1);
 				match(STRING_LITERAL);
 				match(SEMI);
 				
-				EnvironmentNames.SetEnvironmentName(environmentValue.getText(), envTargetName.getText());
+				EnvironmentNames.SetEnvironmentName(envName.getText(), envValue.getText());
 				
 				
 				break;
@@ -2125,11 +2125,11 @@ public  class GrammarParser : antlr.LLkParser
 		List<Role.NamedParameter> roleNamedParams = new List<Role.NamedParameter>();
 		
 		IToken  roleTok = null;
-		IToken  skipInTreeToken = null;
+		IToken  essentialToken = null;
 		IToken  roleName = null;
 		IToken  value = null;
 		IToken  roleNameAttr = null;
-		IToken  roleNameAttrAttr = null;
+		IToken  valueAttr = null;
 		
 		roleTok = LT(1);
 		match(LT_token);
@@ -2137,7 +2137,7 @@ public  class GrammarParser : antlr.LLkParser
 		{
 		case EXCLAMATION:
 		{
-			skipInTreeToken = LT(1);
+			essentialToken = LT(1);
 			match(EXCLAMATION);
 			break;
 		}
@@ -2196,7 +2196,7 @@ public  class GrammarParser : antlr.LLkParser
 					}
 					case AT:
 					{
-						roleNameAttrAttr = LT(1);
+						valueAttr = LT(1);
 						match(AT);
 						break;
 					}
@@ -2263,11 +2263,11 @@ public  class GrammarParser : antlr.LLkParser
 		match(GT);
 		
 		if (value == null) {
-			role = new Role(skipInTreeToken != null, roleName.getText(), roleNameAttr != null);
+			role = new Role(essentialToken != null, roleName.getText(), roleNameAttr != null);
 		} else {
 			// roleNamedParams is always created at the top of the method, so an empty array is
 			// passed when no named parameters were written.
-			role = new Role(skipInTreeToken != null, roleName.getText(), value.getText(), roleNameAttr != null, roleNameAttrAttr != null, roleNamedParams == null ? null : roleNamedParams.ToArray());
+			role = new Role(essentialToken != null, roleName.getText(), value.getText(), roleNameAttr != null, valueAttr != null, roleNamedParams == null ? null : roleNamedParams.ToArray());
 		}
 		role.SourceLine = roleTok.getLine();
 		

@@ -15,12 +15,12 @@ namespace JetBrains.MelbeTra.PsiGen.Parsing
         /// </summary>
         private static Grammar Parse(TextReader r)
         {
-            GrammarParser myParser = new GrammarParser(new GrammarLexer(r));
-            Grammar symbols = null;
+            GrammarParser parser = new GrammarParser(new GrammarLexer(r));
+            Grammar grammar = null;
             try
             {
-                symbols = myParser.grammar();
-                symbols.Preprocess();
+                grammar = parser.grammar();
+                grammar.Preprocess();
             }
             catch (TokenStreamException e)
             {
@@ -34,7 +34,7 @@ namespace JetBrains.MelbeTra.PsiGen.Parsing
                 var msg = Program.GetCscMessage(new Error(lineNumber, "Syntax error during grammar parsing, details:" + e));
                 Program.ErrorWriter.WriteLine(msg);
             }
-            return symbols;
+            return grammar;
         }
 
         [NotNull]
