@@ -1272,7 +1272,7 @@ public  class GrammarParser : antlr.LLkParser
 				customVisitMethodName = LT(1);
 				match(STRING_LITERAL);
 				match(SEMI);
-				nt.IsCustomVisit = customVisitMethodName.getText();
+				nt.CustomVisitMethodName = customVisitMethodName.getText();
 				break;
 			}
 			case LITERAL_customNavigator:

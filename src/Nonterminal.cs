@@ -127,7 +127,7 @@ namespace JetBrains.MelbeTra.PsiGen
 
     public String CustomElementTypeSet { get; set; }
 
-    public String IsCustomVisit { get; set; }
+    public String CustomVisitMethodName { get; set; }
 
     public HashSet<TerminalOccurrence> AdditionalFollows { get; }
 
@@ -495,17 +495,17 @@ namespace JetBrains.MelbeTra.PsiGen
         return null;
       }
 
-      Nonterminal cc = nts[0];
+      Nonterminal first = nts[0];
       if (nts.Length == 1) {
-        return cc;
+        return first;
       }
-      if (cc.IsSuperNonterminalFor(nts)) {
-        return cc;
+      if (first.IsSuperNonterminalFor(nts)) {
+        return first;
       }
 
       Nonterminal res = null;
       {
-        var curr = new HashSet<Nonterminal>(cc.GetSuperNonterminals());
+        var curr = new HashSet<Nonterminal>(first.GetSuperNonterminals());
         while (curr.Any()) {
           int count = 0;
           foreach (Nonterminal candidate in curr) {
@@ -570,8 +570,7 @@ namespace JetBrains.MelbeTra.PsiGen
             myCachedNameToTypeMap.Add(name, label.GetType());
           }
           else if (!type.Equals(label.GetType())) {
-            LiteralNamedValueType sourceRootType = NamedValueTypeConsts.SOURCE_ROOT_TYPE;
-            myCachedNameToTypeMap[name] = sourceRootType;
+            myCachedNameToTypeMap[name] = NamedValueTypeConsts.SOURCE_ROOT_TYPE;
           }
         }
       }
@@ -994,8 +993,8 @@ namespace JetBrains.MelbeTra.PsiGen
       if (ResultNonterminal != null) {
         return ResultNonterminal.GetElementType();
       }
-      String intType = Grammar.Options.ElementTypePrefix + CapitalizeName(Name);
-      return (IsAbstract ? "_" : "") + intType;
+      String elementType = Grammar.Options.ElementTypePrefix + CapitalizeName(Name);
+      return (IsAbstract ? "_" : "") + elementType;
     }
 
     /// <summary>
@@ -1395,9 +1394,8 @@ namespace JetBrains.MelbeTra.PsiGen
       }
 
       List<Nonterminal> input = new List<Nonterminal>(nonterminals);
-      Nonterminal[] superNonterminals = nonterminals;
       Dictionary<Nonterminal, HashSet<Nonterminal>> nextLevelMap =
-        superNonterminals.ToDictionary(
+        nonterminals.ToDictionary(
           n => n,
           n => new HashSet<Nonterminal>(n.GetExtendingNonterminals()));
       bool hasChanges;
@@ -1460,7 +1458,7 @@ namespace JetBrains.MelbeTra.PsiGen
       context.Put("name", Name);
       context.Put("type", GetFqSourcePsiInterfaceName());
       context.Put("visit", GetVisitMethodName());
-      context.Put("customvisit", IsCustomVisit ?? "");
+      context.Put("customvisit", CustomVisitMethodName ?? "");
       context.Put("supervisit", superNonterminal != null ? superNonterminal.GetVisitMethodName() : "");
       context.Put("visitsuffix", Grammar.Options.VisitorMethodSuffixName);
 
@@ -1752,9 +1750,8 @@ namespace JetBrains.MelbeTra.PsiGen
     {
       List<String> result = new List<String>();
       
-      List<Role> rl = GetRoles();
       Dictionary<Role, INamedValueType> types = new Dictionary<Role, INamedValueType>();
-      foreach (Role role in rl) {
+      foreach (Role role in GetRoles()) {
         if (role.GetNonterminal() != null) {
           INamedValueType curr = role.GetNonterminal().CreateTypeFromSymbol(null);
           INamedValueType ct;
@@ -1766,7 +1763,7 @@ namespace JetBrains.MelbeTra.PsiGen
 
       foreach (KeyValuePair<Role, INamedValueType> pair in types) {
         Role role = pair.Key;
-        INamedValueType cnt = pair.Value;
+        INamedValueType childType = pair.Value;
 
         String body = Rule.GenerateCreateElementWithRole(writer, role, new TraversalContext(false));
         if (body != null) {
@@ -1779,7 +1776,7 @@ namespace JetBrains.MelbeTra.PsiGen
           context.Put("eltype", this.GetElementType());
           context.Put("child", name);
           context.Put("parenttype", CreateTypeFromSymbol(null).GetGeneratedText());
-          context.Put("childtype", cnt.GetGeneratedText());
+          context.Put("childtype", childType.GetGeneratedText());
           context.Put("stubpackage", Grammar.Options.PsiStubsPackageName);
           context.Put("body", body);
 
@@ -1830,7 +1827,7 @@ namespace JetBrains.MelbeTra.PsiGen
       context.Put("type", EnvironmentNames.UndecorateInterfaceName(GetSourcePsiInterfaceName()));
       context.Put("fqtype", GetFqSourcePsiInterfaceName());
       List<String> list = new List<string>();
-      List<String> cmap = new List<string>();
+      List<String> caseList = new List<string>();
 
       GenerateInterfaceTest(writer, GenerationInfo.SourceInterface, list);
       GenerateInterfaceTest(writer, GenerationInfo.SemanticInterface, list);
@@ -1850,13 +1847,13 @@ namespace JetBrains.MelbeTra.PsiGen
           casectx.Put("fqsourcetype", repr.GetFqSourcePsiInterfaceName());
           casectx.Put("first", i == 0 ? "yes" : "");
 
-          cmap.Add(writer.ExpandTemplateToString("Nonterminal.Test.Interface", casectx));
+          caseList.Add(writer.ExpandTemplateToString("Nonterminal.Test.Interface", casectx));
         }
       }
 
       context.Put("iface", myIsInterface ? "yes" : "");
       context.Put("getterlist", list);
-      context.Put("caselist", cmap);
+      context.Put("caselist", caseList);
       return writer.ExpandTemplateToString("Nonterminal.Test", context);
     }
 
@@ -2203,11 +2200,10 @@ namespace JetBrains.MelbeTra.PsiGen
       /// </summary>
       private void AddGetter(Role role)
       {
-        String optGetterName = role.GetterName;
-        if (optGetterName == null) {
+        String getterName = role.GetterName;
+        if (getterName == null) {
           return;
         }
-        String getterName = optGetterName;
 
         Tuple<INamedValueType, bool> type = role.GetGetterType();
 

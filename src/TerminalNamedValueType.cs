@@ -26,9 +26,9 @@ namespace JetBrains.MelbeTra.PsiGen {
     public INamedValueType UnifyType(INamedValueType t) {
       if (t.Equals(this)) return t;
       if (!(t is TerminalNamedValueType)) return NamedValueTypeConsts.SOURCE_ROOT_TYPE;
-      var terminal = (TerminalNamedValueType) t;
+      var terminalType = (TerminalNamedValueType) t;
       if (myTerminal == null) return this;
-      if (terminal.myTerminal == null) return terminal;
+      if (terminalType.myTerminal == null) return terminalType;
       return new TerminalNamedValueType(null);
     }
 
