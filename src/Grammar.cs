@@ -117,9 +117,9 @@ namespace JetBrains.MelbeTra.PsiGen
 
 		public static HashSet<TerminalOccurrence> First(Nonterminal nt)
 		{
-			var args = new HashSet<TerminalOccurrence>();
-			nt.First(args);
-			return args;
+			var first = new HashSet<TerminalOccurrence>();
+			nt.First(first);
+			return first;
 		}
 
 		public Diagnostics GetDiagnostics()
@@ -167,8 +167,7 @@ namespace JetBrains.MelbeTra.PsiGen
                 if (nt.PreCheckExpected)
                     parseList.Add(nt.GeneratePreCheckErrorHandler(generatorHelper, printer));
 
-			    var ntSpecialChecks = nt.Rule.GetSpecialChecks();
-			    specialCheckingDeclarations.AddAll(ntSpecialChecks);
+			    specialCheckingDeclarations.AddAll(nt.Rule.GetSpecialChecks());
 
 			    customLookaheadDeclarations.AddAll(nt.Rule.GetCustomLookahead());
             }
@@ -725,11 +724,11 @@ namespace JetBrains.MelbeTra.PsiGen
 					continue;
 
 				var psiType = GetPsiStubName(GetResultNonterminal(nt));
-				var createClass = Options.ElementTypeInterfaceName + "." + nt.GetElementType();
+				var elementType = Options.ElementTypeInterfaceName + "." + nt.GetElementType();
 				if (TargetLanguage.IsTargetCSharp())
-					caseList.Add("case " + createClass + " : element = new " + psiType + "(); break;");
+					caseList.Add("case " + elementType + " : element = new " + psiType + "(); break;");
 				else
-					caseList.Add("if (type == " + createClass + ") { element = new " + psiType + "(); }\nelse ");
+					caseList.Add("if (type == " + elementType + ") { element = new " + psiType + "(); }\nelse ");
 			}
 
 			var vc = new VelocityContext();
@@ -1047,14 +1046,14 @@ namespace JetBrains.MelbeTra.PsiGen
 
         private int NoSpecialCheckingTerminals(HashSet<TerminalOccurrence> termset)
         {
-            int oldNo = 0;
+            int count = 0;
             foreach (var terminalOccurrence in termset)
             {
                 if (terminalOccurrence.GetCheckingMethod() == null)
-                    oldNo++;
+                    count++;
             }
 
-            return oldNo;
+            return count;
         }
 
         public class DerivationInfo
@@ -1191,7 +1190,7 @@ namespace JetBrains.MelbeTra.PsiGen
                 myDerivationInfo = di;
             }
 
-            private void Inner(GrammarEdge edge)
+            private void FindDerivationsThrough(GrammarEdge edge)
             {
                 myCurrPath.Push(edge);
                 FindAllDerivations(edge);
@@ -1202,7 +1201,7 @@ namespace JetBrains.MelbeTra.PsiGen
             {
                 foreach (var edge in myTarget.GetInEdges())
                 {
-                    Inner(edge);
+                    FindDerivationsThrough(edge);
                 }
             }
 
@@ -1226,7 +1225,7 @@ namespace JetBrains.MelbeTra.PsiGen
                     if (myCurrPath.Contains(inEdge))
                         continue;
                     
-                    Inner(inEdge);
+                    FindDerivationsThrough(inEdge);
                 }
             }
         }
@@ -1468,7 +1467,7 @@ namespace JetBrains.MelbeTra.PsiGen
 		public void GenerateEmptyArrays(CodeWriter writer)
 		{
 			var vc = new VelocityContext();
-			var nonterminals = new List<EmptyArray>();
+			var emptyArrays = new List<EmptyArray>();
 			vc.Put("stubpackage", Options.PsiInterfacePackageName);
 
 			foreach (var nonterminal in GetNonterminals())
@@ -1476,21 +1475,21 @@ namespace JetBrains.MelbeTra.PsiGen
 				if (nonterminal.IsPrivate || nonterminal.IsAuxiliary())
 					continue;
 				var nonSemanticType = NonterminalNamedValueType.CreateTypeForSymbol(nonterminal, false);
-				nonterminals.Add(new EmptyArray(nonSemanticType));
+				emptyArrays.Add(new EmptyArray(nonSemanticType));
 				if (nonterminal.HasSemanticInterface())
 				{
 					var semanticType = NonterminalNamedValueType.CreateTypeForSymbol(nonterminal, true);
-					nonterminals.Add(new EmptyArray(semanticType));
+					emptyArrays.Add(new EmptyArray(semanticType));
 				}
 			}
-			nonterminals.Add(new EmptyArray(TerminalNamedValueType.TOKEN_TYPE));
-			nonterminals.Add(new EmptyArray(NamedValueTypeConsts.SOURCE_ROOT_TYPE));
-			nonterminals.Add(new EmptyArray(NamedValueTypeConsts.SEMANTIC_ROOT_TYPE));
+			emptyArrays.Add(new EmptyArray(TerminalNamedValueType.TOKEN_TYPE));
+			emptyArrays.Add(new EmptyArray(NamedValueTypeConsts.SOURCE_ROOT_TYPE));
+			emptyArrays.Add(new EmptyArray(NamedValueTypeConsts.SEMANTIC_ROOT_TYPE));
 
 			// Deduplication goes through EmptyArray equality, which compares only variable names.
 			// Types that map to the same name produce a single array, and the result is sorted
 			// ordinally by name.
-			var uniqueList = new List<EmptyArray>(new HashSet<EmptyArray>(nonterminals));
+			var uniqueList = new List<EmptyArray>(new HashSet<EmptyArray>(emptyArrays));
 			uniqueList.Sort((a, b) => a.CompareTo(b));
 			vc.Put("arrays", uniqueList);
 			writer.ExpandTemplate("EmptyArrays", vc);
@@ -1831,15 +1830,15 @@ namespace JetBrains.MelbeTra.PsiGen
 					if (TargetLanguage.GetTargetLanguageInfo().AreResourcesSupported())
 					{
 						var vc2 = new VelocityContext();
-						var execSymbols = new StringBuilder();
+						var expectedSymbolsText = new StringBuilder();
 						for (var i = 0; i < expectedSymbolNames.Count; i++)
 						{
-							var symbol = expectedSymbolNames[i];
-							execSymbols.Append(symbol);
+							var symbolName = expectedSymbolNames[i];
+							expectedSymbolsText.Append(symbolName);
 							if (i != expectedSymbolNames.Count - 1)
-								execSymbols.Append(",");
+								expectedSymbolsText.Append(",");
 						}
-						vc2.Put("expectedSymbols", execSymbols);
+						vc2.Put("expectedSymbols", expectedSymbolsText);
 					    var count = expectedSymbolNames.Count;
 						// The "expected" flag is set only for one or two symbol names. When there
 						// are none, the flag stays off.

@@ -61,9 +61,9 @@ namespace JetBrains.MelbeTra.PsiGen {
       foreach (TerminalOccurrence t in set.TerminalOccurrences) {
         modified |= TerminalOccurrences.Add(t);
       }
-      var b = HasEmptyElement;
+      var hadEmptyElement = HasEmptyElement;
       HasEmptyElement = HasEmptyElement || set.HasEmptyElement;
-      return modified || !(b == HasEmptyElement);
+      return modified || !(hadEmptyElement == HasEmptyElement);
     }
 
     public override bool Equals(object o) {

@@ -69,15 +69,15 @@ namespace JetBrains.MelbeTra.PsiGen.Data
       if (myTerminalOccurrences.Length >= myK)
         return this;
 
-      var newLVal = myTerminalOccurrences.Length;
+      var ownLen = myTerminalOccurrences.Length;
       var otherLen = seq.myTerminalOccurrences.Length;
       // Concatenation is cut at k, e.g. with k = 3, lengths 2 and 4 give a length of 3, taking one
       // occurrence from the other sequence.
-      var newLen = Math.Min(newLVal + otherLen, myK);
+      var newLen = Math.Min(ownLen + otherLen, myK);
 
       var newArr = new TerminalOccurrence[newLen];
-      Array.Copy(myTerminalOccurrences, 0, newArr, 0, newLVal);
-      Array.Copy(seq.myTerminalOccurrences, 0, newArr, newLVal, newLen - newLVal);
+      Array.Copy(myTerminalOccurrences, 0, newArr, 0, ownLen);
+      Array.Copy(seq.myTerminalOccurrences, 0, newArr, ownLen, newLen - ownLen);
       return new KSeq(myK, newArr);
     }
 
@@ -88,8 +88,8 @@ namespace JetBrains.MelbeTra.PsiGen.Data
         return true;
       if (!(o is KSeq)) return false;
 
-      var set = (KSeq)o;
-      if (!myTerminalOccurrences.ArrayEquals(set.myTerminalOccurrences))
+      var other = (KSeq)o;
+      if (!myTerminalOccurrences.ArrayEquals(other.myTerminalOccurrences))
         return false;
 
       return true;
