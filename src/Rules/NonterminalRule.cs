@@ -327,14 +327,12 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
 
         public override string GenerateCreateElementWithRole(CodeWriter printer, Role role, TraversalContext context)
         {
-            VelocityContext velocityContext = new VelocityContext();
-
             if (CheckRole(role))
             {
                 // Flagged so trailing composite handling knows a child was produced.
                 context.ChildHasBeenAdded = true; // this is for flags.TrailingComposites
                 return printer.ExpandTemplateToString("ElementCreation.NonterminalRule.MatchedRole",
-                    velocityContext);
+                    new VelocityContext());
             }
             return null;
         }

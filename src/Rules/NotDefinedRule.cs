@@ -33,7 +33,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
             return new string[0];
         }
 
-        public override void UpdateTails(HashSet<NonterminalTail> hashSet)
+        public override void UpdateTails(HashSet<NonterminalTail> nonterminalTails)
         {
         }
 
@@ -57,7 +57,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
             return "";
         }
 
-        public override void PsiFirst(HashSet<Symbol> hashSet)
+        public override void PsiFirst(HashSet<Symbol> result)
         {
         }
 

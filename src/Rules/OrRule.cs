@@ -50,9 +50,8 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
         {
             // The result is the longest common prefix of every alternative's phantoms. Example:
             // [a,b,c] and [a,b,d] give [a,b]. With no sub-rules the result is empty.
-            List<Rule> sr = SubRules;
             string[] result = null;
-            foreach (Rule rule in sr)
+            foreach (Rule rule in SubRules)
             {
                 if (result == null)
                 {
@@ -115,10 +114,9 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
             StringBuilder sb = new StringBuilder();
             bool first = GenerateAlternatives(SubRules, sb, expectedSymbols, helper, printer,
                                               GetOwner().Grammar, false);
-            bool isNonEmpty = SubRules.Any();
             bool epsilonParserIsGenerated = false;
 
-            if (isNonEmpty)
+            if (SubRules.Any())
             {
                 foreach (Rule rule in SubRules)
                 {
@@ -218,12 +216,11 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
 
         public override string GenerateGetChildRole(CodeWriter printer)
         {
-            List<Rule> subRules = SubRules;
             List<string> alternativeList = new List<string>();
             bool first = true;
             bool finish = false;
 
-            foreach (Rule rule in subRules)
+            foreach (Rule rule in SubRules)
             {
                 HashSet<Symbol> ruleFirst = rule.GetPsiFirst();
                 StringBuilder result = new StringBuilder();

@@ -138,13 +138,13 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
 
     public override string GenerateGetChildRole(CodeWriter printer)
     {
-      var setFirst1 = GetSubRule().GetPsiFirst();
+      var psiFirst = GetSubRule().GetPsiFirst();
       VelocityContext context = new VelocityContext();
       // The same lookahead is built twice, once for each template slot, likely the entry check and
       // the loop check.
-      context.Put("lookahead1", GeneratePsiLookahead(Owner.Grammar, setFirst1, printer, false));
+      context.Put("lookahead1", GeneratePsiLookahead(Owner.Grammar, psiFirst, printer, false));
       context.Put("subrule", GetSubRule().GenerateGetChildRole(printer));
-      context.Put("lookahead2", GeneratePsiLookahead(Owner.Grammar, setFirst1, printer, false));
+      context.Put("lookahead2", GeneratePsiLookahead(Owner.Grammar, psiFirst, printer, false));
       return printer.ExpandTemplateToString("PositiveStarRule.GetChildRole", context);
     }
 

@@ -127,11 +127,11 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
       if (context.ChildHasBeenAdded)
         return "";
 
-      var subrule = GetSubRule().GenerateCreateElementWithRole(printer, role, context);
-      if (subrule == null)
+      var creation = GetSubRule().GenerateCreateElementWithRole(printer, role, context);
+      if (creation == null)
         return "";
 
-      return subrule;
+      return creation;
     }
 
     public override bool PsiFirstHasEpsilon()

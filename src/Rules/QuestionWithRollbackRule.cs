@@ -34,8 +34,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
       VelocityContext context = new VelocityContext();
       // The inner parser is produced first and then inserted into the template as the
       // "innerParser" value.
-      String innerParser = GetSubRule().GenerateParser(helper, printer);
-      context.Put("innerParser", innerParser);
+      context.Put("innerParser", GetSubRule().GenerateParser(helper, printer));
       result.Append(printer.ExpandTemplateToString("Parser.QuestionWithRollbackRule", context));
 
       if (firstInTree.Any())

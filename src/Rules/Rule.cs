@@ -347,8 +347,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
     protected static string GenerateErrorElementForPhantoms(string errorMessage, string[] referencedNames, CodeWriter printer)
     {
       VelocityContext context = new VelocityContext();
-      var msg = "\"" + errorMessage + "\"";
-      context.Put("errmsg", msg);
+      context.Put("errmsg", "\"" + errorMessage + "\"");
       context.Put("namelist", referencedNames);
       return printer.ExpandTemplateToString("Rule.ErrorElementForPhantoms", context);
     }
@@ -440,8 +439,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
       var result = new Nonterminal.RoleInfo();
       foreach (var subRule in SubRules)
       {
-        Nonterminal.RoleInfo roleInfo = subRule.CalcRoleInfo();
-        result.JoinWith(roleInfo);
+        result.JoinWith(subRule.CalcRoleInfo());
       }
       return result;
     }

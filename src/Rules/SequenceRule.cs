@@ -102,8 +102,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
           // Phantoms are collected only from sub-rules whose skip-in-tree setting matches this
           // sequence's own.
           if (rule.IsSkipInTree() != IsSkipInTree()) continue;
-          var s = rule.GetPhantoms();
-          res.AddAll(s);
+          res.AddAll(rule.GetPhantoms());
       }
       return res.ToArray();
   }
@@ -138,9 +137,8 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
 
   public override string GenerateGetChildRole(CodeWriter printer)
   {
-      List<Rule> list = SubRules;
       StringBuilder b = new StringBuilder();
-      foreach (Rule rule in list) {
+      foreach (Rule rule in SubRules) {
         b.Append(rule.GenerateGetChildRole(printer) + "\n");
       }
       return b.ToString();
@@ -163,9 +161,8 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
 
   public override string GenerateCreateElementWithRole([NotNull] CodeWriter printer, Role role, TraversalContext context)
   {
-      List<Rule> list = SubRules;
       var result = new StringBuilder();
-      foreach (Rule r in list)
+      foreach (Rule r in SubRules)
       {
           string curr = r.GenerateCreateElementWithRole(printer, role, context);
           // If any sub-rule cannot produce creation code, the whole sequence cannot either, so

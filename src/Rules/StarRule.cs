@@ -102,9 +102,9 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
 
   public override string GenerateGetChildRole(CodeWriter printer)
   {
-      HashSet<Symbol> first1 = GetSubRule().GetPsiFirst();
+      HashSet<Symbol> psiFirst = GetSubRule().GetPsiFirst();
       VelocityContext context = new VelocityContext();
-      context.Put("lookahead", GeneratePsiLookahead(Owner.Grammar, first1, printer, false));
+      context.Put("lookahead", GeneratePsiLookahead(Owner.Grammar, psiFirst, printer, false));
       context.Put("subrule", GetSubRule().GenerateGetChildRole(printer));
       return printer.ExpandTemplateToString("StarRule.GetChildRole", context);
   }

@@ -204,8 +204,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
 
   public override string GenerateGetChildRole(CodeWriter printer)
   {
-      string childRoleConstName = Role != null ? Role.ConstantName : null;
-      return myTerminal.GenerateGetChildRole(childRoleConstName, printer);
+      return myTerminal.GenerateGetChildRole(Role != null ? Role.ConstantName : null, printer);
   }
 
     public override object Accept(RuleVisitor visitor)
