@@ -66,7 +66,7 @@ namespace JetBrains.MelbeTra.PsiGen.Multilevel
         /// Splits elements into those whose head is this level's nonterminal, which continue a
         /// parsed operand, and all others, which are parsed as alternatives on their own.
         /// </summary>
-        private Tuple<List<LevelElement>, List<LevelElement>> GetCommonHead()
+        private Tuple<List<LevelElement>, List<LevelElement>> SplitByCommonHead()
         {
             var head = new List<LevelElement>();
             var rest = new List<LevelElement>();
@@ -103,9 +103,9 @@ namespace JetBrains.MelbeTra.PsiGen.Multilevel
 
             public string GenerateParserBody(IGeneratorHelper helper, CodeWriter printer)
             {
-                Tuple<List<LevelElement>, List<LevelElement>> head = myOwner.GetCommonHead();
-                List<LevelElement> commonhead = head.Item1;
-                List<LevelElement> others = head.Item2;
+                Tuple<List<LevelElement>, List<LevelElement>> split = myOwner.SplitByCommonHead();
+                List<LevelElement> commonhead = split.Item1;
+                List<LevelElement> others = split.Item2;
                 var sb = new StringBuilder();
 
                 // Other elements are tried first by lookahead; the common-head path becomes the

@@ -40,9 +40,9 @@ namespace JetBrains.MelbeTra.PsiGen.Multilevel
 
     private void CalculateFirst()
     {
-      var head = GetStrippedHeadRule();
+      var strippedRules = GetStrippedHeadRule();
       myCachedFirst = new HashSet<TerminalOccurrence>();
-      SequenceRule.FirstForSequence(head, myCachedFirst);
+      SequenceRule.FirstForSequence(strippedRules, myCachedFirst);
     }
 
     private List<Rule> GetStrippedHeadRule()

@@ -34,8 +34,8 @@ namespace JetBrains.MelbeTra.PsiGen.Multilevel
       if (myCachedFirst == null)
       {
         myCachedFirst = new HashSet<TerminalOccurrence>();
-        foreach (var stepLevel in GetSimpleNonterminals())
-          stepLevel.First(myCachedFirst);
+        foreach (var simpleNonterminal in GetSimpleNonterminals())
+          simpleNonterminal.First(myCachedFirst);
       }
       return myCachedFirst;
     }

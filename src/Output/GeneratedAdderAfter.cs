@@ -66,8 +66,7 @@ namespace JetBrains.MelbeTra.PsiGen.Output
                     }
                     else {
                         var visitor = new MyRuleVisitor(paths, new GenerationContext(writer, context), containingRule, rule, this);
-                        object result = this.StartNonterminal.Rule.Accept(visitor);
-                        context.Put("rule", result);
+                        context.Put("rule", this.StartNonterminal.Rule.Accept(visitor));
                     }
                 }
             }
@@ -180,10 +179,9 @@ namespace JetBrains.MelbeTra.PsiGen.Output
             }
 
             public override object VisitOrRule(OrRule r) {
-                List<Rule> subRules = r.SubRules;
                 List<string> actionList = new List<string>();
                 bool isFirst = true;
-                foreach (Rule subRule in subRules)
+                foreach (Rule subRule in r.SubRules)
                 {
                     HashSet<Symbol> first = subRule.GetPsiFirst();
                     var buffer = new StringBuilder();

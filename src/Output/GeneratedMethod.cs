@@ -380,10 +380,10 @@ namespace JetBrains.MelbeTra.PsiGen.Output
 			bool optimized = true;
 			if (topDownPath.PathElements.Any() && !enumerable)
 			{
-				Grammar.PathElem[] bottomUpPathAsArray = topDownPath.GetPathAsArray();
-				for (int i = 0; i < bottomUpPathAsArray.Length - 1; i++)
+				Grammar.PathElem[] topDownPathAsArray = topDownPath.GetPathAsArray();
+				for (int i = 0; i < topDownPathAsArray.Length - 1; i++)
 				{
-					Grammar.PathElem step = bottomUpPathAsArray[i];
+					Grammar.PathElem step = topDownPathAsArray[i];
 					Role role = step.Nonterminal.GetRoleByConstantName(step.ChildRole);
 					if (role.IsArray())
 					{
@@ -391,16 +391,15 @@ namespace JetBrains.MelbeTra.PsiGen.Output
 						break;
 					}
 				}
-				bool optimized1 = optimized;
-				context.Put("stepDown", new TopDownPathExpander(0, this, optimized1, enumerable, bottomUpPathAsArray, writer).Expand());
+				context.Put("stepDown", new TopDownPathExpander(0, this, optimized, enumerable, topDownPathAsArray, writer).Expand());
 			}
 			else if (enumerable)
 			{
 				var paramString = new System.Text.StringBuilder();
-				Grammar.PathElem[] bottomUpPathAsArray = topDownPath.GetPathAsArray();
-				for (int i = 0; i < bottomUpPathAsArray.Length; i++)
+				Grammar.PathElem[] topDownPathAsArray = topDownPath.GetPathAsArray();
+				for (int i = 0; i < topDownPathAsArray.Length; i++)
 				{
-					Grammar.PathElem step = bottomUpPathAsArray[i];
+					Grammar.PathElem step = topDownPathAsArray[i];
 					if (i != 0)
 						paramString.Append(", ");
 					paramString.Append(step.Nonterminal.GetRepresentingNonterminal().GetFqPsiStubName());
@@ -518,10 +517,10 @@ namespace JetBrains.MelbeTra.PsiGen.Output
 				context.Put("role", step.ChildRole);
 				bool roleArray = nonterminal.IsRoleArray(role);
 				// The type comes from the step's own nonterminal, not from the role's target.
-				Nonterminal roleType = nonterminal.GetRepresentingNonterminal();
+				Nonterminal stepNonterminal = nonterminal.GetRepresentingNonterminal();
 
 				context.Put("nextstep", new TopDownPathExpander(myPathEntry + 1, myOwner, myOptimized, myEnumerable, myTopDownPathAsArray, myWriter).Expand());
-				context.Put("type", roleType.GetFqPsiStubName());
+				context.Put("type", stepNonterminal.GetFqPsiStubName());
 				if (roleArray)
 				{
 					return myWriter.ExpandTemplateToString("AdvancedGetter.StepDownPlural", context);

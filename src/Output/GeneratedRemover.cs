@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using JetBrains.MelbeTra.PsiGen.Generator;
-using NVelocity;
 
 namespace JetBrains.MelbeTra.PsiGen.Output
 {
@@ -17,8 +16,7 @@ namespace JetBrains.MelbeTra.PsiGen.Output
 
 		public override string Generate(CodeWriter writer)
 		{
-			VelocityContext context = GetContextForPrototype();
-			return writer.ExpandTemplateToString("Remover", context);
+			return writer.ExpandTemplateToString("Remover", GetContextForPrototype());
 		}
 
 		public override bool IsSemantic() => true;

@@ -81,9 +81,9 @@ namespace JetBrains.MelbeTra.PsiGen.Output
                 var stepsup = new List<string>();
                 var stepsdown = new List<string>();
 
-                foreach (Grammar.PathElem pesetter in subpathup)
+                foreach (Grammar.PathElem step in subpathup)
                 {
-                    stepsup.Add(pesetter.Nonterminal.GetFqSourcePsiInterfaceName());
+                    stepsup.Add(step.Nonterminal.GetFqSourcePsiInterfaceName());
                 }
 
                 // Stops one short of the end because each step also names the type of the next

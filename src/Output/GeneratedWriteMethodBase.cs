@@ -243,9 +243,8 @@ namespace JetBrains.MelbeTra.PsiGen.Output
         {
           return "";
         }
-        List<Rule> l = r.SubRules;
         var sb = new StringBuilder();
-        foreach (Rule c in l)
+        foreach (Rule c in r.SubRules)
         {
           sb.Append(c.Accept(this) + "\n");
         }
