@@ -137,8 +137,7 @@ namespace JetBrains.MelbeTra.PsiGen.Tasks
           ImplementationPath = outdir,
           GrammarFile = input
         };
-        var result = Program.Execute();
-        if (!result)
+        if (!Program.Execute())
         {
           throw new Exception("PsiGen finished with errors, see messages above. Input files: " + string.Join(" ", inputs));
         }

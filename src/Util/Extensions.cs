@@ -40,9 +40,9 @@ namespace JetBrains.MelbeTra.PsiGen.Util
     /// <summary>
     /// Each element removes at most one matching entry per call to Remove.
     /// </summary>
-    public static void RemoveAll<T>(this ICollection<T> collection, IEnumerable<T> collectionToAdd)
+    public static void RemoveAll<T>(this ICollection<T> collection, IEnumerable<T> itemsToRemove)
     {
-      foreach (var t in collectionToAdd)
+      foreach (var t in itemsToRemove)
       {
         collection.Remove(t);
       }
@@ -68,9 +68,7 @@ namespace JetBrains.MelbeTra.PsiGen.Util
 
       for (var i = 0; i < x.Length; ++i)
       {
-        var first = x[i];
-        var second = y[i];
-        if (!Equals(first, second))
+        if (!Equals(x[i], y[i]))
           return false;
       }
 

@@ -82,8 +82,7 @@ namespace JetBrains.MelbeTra.PsiGen.Util
       var first = types[0];
       for (var i = 1; i < types.Length; i++)
       {
-        var type = types[i];
-        first = first.UnifyType(type);
+        first = first.UnifyType(types[i]);
       }
 
       return first;
