@@ -559,9 +559,7 @@ namespace JetBrains.MelbeTra.PsiGen
 								var newVc = new VelocityContext();
 								newVc.Put("constname", nt.GetElementType());
 								newVc.Put("othername", nt.CustomElementType);
-								var newType = writer.ExpandTemplateToString("ElementType.AbstractConst", newVc);
-
-								typeList.Add(newType);
+								typeList.Add(writer.ExpandTemplateToString("ElementType.AbstractConst", newVc));
 							}
 						}
 						else
@@ -581,9 +579,7 @@ namespace JetBrains.MelbeTra.PsiGen
 									var newVc = new VelocityContext();
 									newVc.Put("constname", nt.GetElementType());
 									newVc.Put("othername", predefinedTokenName);
-									var newType = writer.ExpandTemplateToString("ElementType.AbstractConst", newVc);
-
-									typeList.Add(newType);
+									typeList.Add(writer.ExpandTemplateToString("ElementType.AbstractConst", newVc));
 								}
 							}
 						}
@@ -593,15 +589,11 @@ namespace JetBrains.MelbeTra.PsiGen
 
 				if (TargetLanguage.IsTargetCSharp())
 				{
-					var cSharpType = GetCSharpElementType(nt, currNodeTypeIndex++, writer);
-
-					typeList.Add(cSharpType);
+					typeList.Add(GetCSharpElementType(nt, currNodeTypeIndex++, writer));
 				}
 				else
 				{
-					var javaType = GetJavaElementType(nt);
-
-					typeList.Add(javaType);
+					typeList.Add(GetJavaElementType(nt));
 				}
 
 				previousType = nt.GetElementType();
@@ -1092,8 +1084,7 @@ namespace JetBrains.MelbeTra.PsiGen
                     }
                 }
 
-                var derivation = new Derivation(derivationPath);
-                Paths.Add(derivation);
+                Paths.Add(new Derivation(derivationPath));
             }
         }
         
@@ -1648,8 +1639,7 @@ namespace JetBrains.MelbeTra.PsiGen
 			{
 				if (ourGetTokenType == null)
 				{
-					var tokenVC = new VelocityContext();
-					ourGetTokenType = printer.ExpandTemplateToString("GetTokenType", tokenVC);
+					ourGetTokenType = printer.ExpandTemplateToString("GetTokenType", new VelocityContext());
 				}
 				return ourGetTokenType;
 			}

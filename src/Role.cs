@@ -288,8 +288,7 @@ namespace JetBrains.MelbeTra.PsiGen {
 
       VelocityContext velocityContext = new VelocityContext();
       velocityContext.Put("childparser", childParserGenerator.GenerateParser(true, helper, printer));
-      String escapedMessage = NonterminalUtil.EscapeStringCharacters(childParserGenerator.GetErrorMessage());
-      velocityContext.Put("errmsg", escapedMessage);
+      velocityContext.Put("errmsg", NonterminalUtil.EscapeStringCharacters(childParserGenerator.GetErrorMessage()));
       return printer.ExpandTemplateToString("Role.ParserForChild", velocityContext);
     }
 
