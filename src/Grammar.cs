@@ -180,10 +180,10 @@ namespace JetBrains.MelbeTra.PsiGen
 			    specialCheckingList.Add(printer.ExpandTemplateToString("Parser.SpecialCheckingDeclarations", specialCheckingContext));
 			}
 
-		    foreach (var customLoookahead in customLookaheadDeclarations)
+		    foreach (var customLookahead in customLookaheadDeclarations)
 		    {
 		        var lookaheadContext = new VelocityContext();
-		        lookaheadContext.Put("loookaheadName", customLoookahead);
+		        lookaheadContext.Put("lookaheadName", customLookahead);
 		        specialCheckingList.Add(printer.ExpandTemplateToString("Parser.CustomLookaheadDeclarations", lookaheadContext));
             }
 
@@ -830,7 +830,7 @@ namespace JetBrains.MelbeTra.PsiGen
 		/// the first offending reference, although replacements already made for earlier references
 		/// stay in place.
 		/// </summary>
-		public void ElminateRecursion()
+		public void EliminateRecursion()
 		{
 			foreach (var nt in GetNonterminals())
 			{

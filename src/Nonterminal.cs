@@ -822,7 +822,7 @@ namespace JetBrains.MelbeTra.PsiGen
     /// cleared first in the reset list.
     /// </summary>
     private static void AddCache(List<String> cachedNamesList, String cacheName,
-      List<String> cachedDeclarationsList, List<String> resetCachedFielsList,
+      List<String> cachedDeclarationsList, List<String> resetCachedFieldsList,
       Tuple<INamedValueType, bool> getterType)
     {
       cachedNamesList.Add(cacheName);
@@ -830,8 +830,8 @@ namespace JetBrains.MelbeTra.PsiGen
       String returnType = GeneratedMethod.GenerateReturnType(getterType);
       cachedDeclarationsList.Add("private " + returnType + " " + cacheName + ";");
       cachedDeclarationsList.Add("private volatile bool " + cacheName + "Valid;");
-      resetCachedFielsList.Add(cacheName + "Valid = false;");
-      resetCachedFielsList.Add(cacheName + " = default;");
+      resetCachedFieldsList.Add(cacheName + "Valid = false;");
+      resetCachedFieldsList.Add(cacheName + " = default;");
     }
 
     /// <summary>

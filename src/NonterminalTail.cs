@@ -18,7 +18,7 @@ namespace JetBrains.MelbeTra.PsiGen {
     }
 
     /// <summary>
-    /// Starts with an empty tail marked with the flag passed as true, the same shape AppendEpsion
+    /// Starts with an empty tail marked with the flag passed as true, the same shape AppendEpsilon
     /// appends.
     /// </summary>
     public NonterminalTail(Nonterminal nonterminal) {
@@ -59,10 +59,10 @@ namespace JetBrains.MelbeTra.PsiGen {
     /// <summary>
     /// Appends the empty-with-flag set to every tail in place.
     /// </summary>
-    public static void AppendEpsion(HashSet<NonterminalTail> nonterminalTails) {
-      var epsionSet = new TerminalSet(new HashSet<TerminalOccurrence>(), true);
+    public static void AppendEpsilon(HashSet<NonterminalTail> nonterminalTails) {
+      var epsilonSet = new TerminalSet(new HashSet<TerminalOccurrence>(), true);
       foreach (var nonterminalTail in nonterminalTails)
-        nonterminalTail.Tail.Append(epsionSet);
+        nonterminalTail.Tail.Append(epsilonSet);
     }
 
     public static void AppendTerminal(Terminal terminal, HashSet<NonterminalTail> nonterminalTails) {

@@ -86,7 +86,7 @@ namespace JetBrains.MelbeTra.PsiGen.Generator
     {
       private readonly bool myAreAdvancedGettersSupported;
       private readonly bool myAreResourcesSupported;
-      private readonly bool myIsOptimizedLookeaheadSupported;
+      private readonly bool myIsOptimizedLookaheadSupported;
       private readonly bool myIsTestsGenerationSupported;
       private readonly bool myIsWriteInterfaceSupported;
 
@@ -102,7 +102,7 @@ namespace JetBrains.MelbeTra.PsiGen.Generator
         FileExtension = fileExtension;
         BaseTargetLanguageName = baseTargetLanguageName;
         LanguageName = languageName;
-        myIsOptimizedLookeaheadSupported = optLookaheadSupported;
+        myIsOptimizedLookaheadSupported = optLookaheadSupported;
         myAreAdvancedGettersSupported = advGettersSupported;
         myIsTestsGenerationSupported = isTestGenerationSupported;
         myIsWriteInterfaceSupported = isWriteInterfaceSupported;
@@ -124,7 +124,7 @@ namespace JetBrains.MelbeTra.PsiGen.Generator
 
       public bool IsOptimizedLookaheadSupported()
       {
-        return myIsOptimizedLookeaheadSupported;
+        return myIsOptimizedLookaheadSupported;
       }
 
       public bool AreAdvancedGettersSupported()

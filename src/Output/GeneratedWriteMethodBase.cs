@@ -111,10 +111,10 @@ namespace JetBrains.MelbeTra.PsiGen.Output
         }
       }
 
-      protected String GenerateRuleCreation(Rule ruleToCreate, Rule leafFule)
+      protected String GenerateRuleCreation(Rule ruleToCreate, Rule leafRule)
       {
         var sb = new StringBuilder();
-        GenerateRuleCreationInternal(ruleToCreate, leafFule, sb);
+        GenerateRuleCreationInternal(ruleToCreate, leafRule, sb);
         return sb.ToString();
       }
 

@@ -11,13 +11,13 @@ namespace JetBrains.MelbeTra.PsiGen.Rules {
   /// </summary>
   public class ListRule : MultiRule {
     private readonly Terminal mySeparator;
-    private readonly HashSet<TerminalOccurrence> mySeparatorSigleton;
+    private readonly HashSet<TerminalOccurrence> mySeparatorSingleton;
     private TerminalRule mySeparatorRule;
 
     public ListRule(Rule subRule, Terminal separator, Role role) : base(subRule) {
       mySeparator = separator;
-      mySeparatorSigleton = new HashSet<TerminalOccurrence>();
-      mySeparatorSigleton.Add(new TerminalOccurrence(separator, null));
+      mySeparatorSingleton = new HashSet<TerminalOccurrence>();
+      mySeparatorSingleton.Add(new TerminalOccurrence(separator, null));
       mySeparatorRule = new TerminalRule(separator, role);
       AddSubRule(mySeparatorRule);
       // Array marking happens after the separator rule sets its return type for the role.
@@ -127,7 +127,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules {
       var subRule = GetSubRule();
       subRule.UpdateTails(nonterminalTails);
       var split = NonterminalTail.SplitFuture(nonterminalTails, 2);
-      NonterminalTail.AppendEpsion(split[0]);
+      NonterminalTail.AppendEpsilon(split[0]);
       var appendTailSet = split[1];
       NonterminalTail.AppendTerminal(mySeparator, appendTailSet);
       subRule.UpdateTails(appendTailSet);
@@ -142,7 +142,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules {
       // loop.
       context.Put("subrule1", subRule.GenerateParser(helper, printer));
       context.Put("gettokentype", helper.GenerateGetTokenType(printer));
-      context.Put("lookahead", helper.GenerateLookaheadCheck(mySeparatorSigleton, printer));
+      context.Put("lookahead", helper.GenerateLookaheadCheck(mySeparatorSingleton, printer));
       context.Put("seprule", mySeparatorRule.GenerateParser(helper, printer));
       // Labels are reset before each repeated element so values from the previous element do not
       // carry over.

@@ -77,7 +77,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
     {
       var futures = NonterminalTail.SplitFuture(nonterminalTails, 2);
       GetSubRule().UpdateTails(futures[0]);
-      NonterminalTail.AppendEpsion(futures[0]);
+      NonterminalTail.AppendEpsilon(futures[0]);
       GetSubRule().UpdateTails(futures[1]);
       GetSubRule().UpdateTails(futures[1]);
       NonterminalTail.MergeFutures(nonterminalTails, futures);

@@ -72,7 +72,7 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
       // One future takes the "absent" path, which is just epsilon. The other takes the "present"
       // path through the sub-rule. Both are then merged back.
       var futures = NonterminalTail.SplitFuture(nonterminalTails, 2);
-      NonterminalTail.AppendEpsion(futures[0]);
+      NonterminalTail.AppendEpsilon(futures[0]);
       GetSubRule().UpdateTails(futures[1]);
       NonterminalTail.MergeFutures(nonterminalTails, futures);
     }

@@ -58,10 +58,10 @@ namespace JetBrains.MelbeTra.PsiGen.Rules
       // part gets epsilon. The second runs the sub-rule once. The third runs it twice, so that a
       // tail can carry over from one iteration into the next. The parts are then merged back.
       HashSet<NonterminalTail>[] tails = NonterminalTail.SplitFuture(nonterminalTails, 3);
-      NonterminalTail.AppendEpsion(tails[0]);
+      NonterminalTail.AppendEpsilon(tails[0]);
       HashSet<NonterminalTail> fut1 = tails[1];
       GetSubRule().UpdateTails(fut1);
-      NonterminalTail.AppendEpsion(fut1);
+      NonterminalTail.AppendEpsilon(fut1);
       HashSet<NonterminalTail> fut2 = tails[2];
       GetSubRule().UpdateTails(fut2);
       GetSubRule().UpdateTails(fut2);
