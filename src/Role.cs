@@ -318,7 +318,7 @@ namespace JetBrains.MelbeTra.PsiGen {
     /// <summary>
     /// Any value counts here, even though Validate accepts only "true".
     /// </summary>
-    public bool isInverseGetterOnly() {
+    public bool IsInverseGetterOnly() {
       return GetNamedParameter(INVERSEONLY_PARAMETER) != null;
     }
 
@@ -326,7 +326,7 @@ namespace JetBrains.MelbeTra.PsiGen {
     /// With "inverseOnly" set, the getter name itself is used as the inverse getter name.
     /// </summary>
     public string GetInverseGetterName() {
-      return isInverseGetterOnly() ? GetterName : GetNamedParameter(INVERSE_PARAMETER);
+      return IsInverseGetterOnly() ? GetterName : GetNamedParameter(INVERSE_PARAMETER);
     }
 
     public string GetStartName() {

@@ -134,7 +134,7 @@ namespace JetBrains.MelbeTra.PsiGen.Output
       /// Looks only at the last MultiRule on the path, so an earlier MultiRule on the path yields
       /// false.
       /// </summary>
-      protected bool isLastMultiRuleOnPath(List<Rule> path, MultiRule r)
+      protected bool IsLastMultiRuleOnPath(List<Rule> path, MultiRule r)
       {
         for (int i = path.Count - 1; i >= 0; i--)
         {
@@ -157,11 +157,11 @@ namespace JetBrains.MelbeTra.PsiGen.Output
         return false;
       }
 
-      protected bool isLastMultiRuleOnPath(MultiRule r)
+      protected bool IsLastMultiRuleOnPath(MultiRule r)
       {
         foreach (List<Rule> path in Paths)
         {
-          if (isLastMultiRuleOnPath(path, r))
+          if (IsLastMultiRuleOnPath(path, r))
           {
             return true;
           }
